@@ -154,7 +154,7 @@ namespace netLog
 					// folder name, for example "en-US", is taken as the culture name.
 					if (File.Exists(_Verzeichnis + @"\" + "Lokalisierung.resources.dll"))
 					{
-						var verzeichnis = _Verzeichnis.Replace((Application.StartupPath + @"\"), "");
+						var verzeichnis = _Verzeichnis.Replace((Application.StartupPath + Path.DirectorySeparatorChar), "");
 						CultureInfo lokalisierung = new CultureInfo(verzeichnis);
 						// The combo box lists parent culture names, for example "English" for
 						// "en-US". So the first folder whose parent matches the chosen entry wins.
@@ -559,7 +559,7 @@ namespace netLog
 
 		private void _VirtuellerKanalKonfiguration_evh_ÄnderungenAmKanalVorgenommen(object sender, f_KanalKonfiguration.ÄnderungenAmKanalVorgenommenEventArgs e)
 		{
-			uc_BaumStruktur1.VirtuellenKanalHinzufügen(MACAdresse, e.Kanal as KanalBeschreibung.KanalBeschreibung.VirtuellerKanal);
+			Netzwerk_VirtuellerKanalNeuErstellen(e.Kanal as KanalBeschreibung.KanalBeschreibung.VirtuellerKanal, IPAdresse, null);
 		}
 
 		private void _VirtuellerKanalKonfiguration_evh_CodeNeuKompilieren(object sender, f_VirtuellerKanalKonfiguration.CodeNeuKompilierenEventArgs e)

@@ -16,6 +16,7 @@ using SplashScreen;
 using uiModulBaumStruktur;
 using WerteTypen;
 using f_PasswortEingabeFeld;
+using uiModul_GUI_Konfiguration;
 
 namespace netLog
 {

@@ -207,7 +207,7 @@ namespace netLog
                     {
                         if (System.IO.File.Exists(Ordner + "\\Lokalisierung.resources.dll"))
                         {
-                            string _str_Ordner = Ordner.Replace(System.Windows.Forms.Application.StartupPath + "\\", "");
+                            string _str_Ordner = Ordner.Replace(System.Windows.Forms.Application.StartupPath + System.IO.Path.DirectorySeparatorChar, "");
                             CultureInfo _CultureInfo = new CultureInfo(_str_Ordner);
                             if (!tscb_Sprache.Items.Contains(_CultureInfo.Parent.NativeName)) tscb_Sprache.Items.Add(_CultureInfo.Parent.NativeName);
                         }
@@ -419,6 +419,7 @@ namespace netLog
                 // The handler runs asynchronously on a thread-pool thread, so the constructor
                 // returns before loading finishes. The handler therefore marshals every UI access
                 // back through BeginInvoke.
+                CreateHandle();
                 evh_FormErfolgreichAufgebaut.BeginInvoke(null, null, null, null);
 
                 splitContainer1.Dock = DockStyle.Fill;

@@ -21,7 +21,6 @@ using SchaltFunktionShared;
 using ProgrammStatusAnzeige = uiModulBaumStruktur.uc_BaumStruktur.ProgrammStatusAnzeige;
 using FehlerBerichtErstattung;
 using GUIModulKonfiguration;
-using ChannelSystemCommunication;
 
 namespace netLog
 {

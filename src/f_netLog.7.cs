@@ -14,7 +14,6 @@ using SplashScreen;
 using KommunikationShared;
 using DatenbankVerbindungShared;
 using NetzwerkVerbindungShared;
-using NetzwerkVerbindung;
 using KanalBeschreibung;
 using GUIModulKonfiguration;
 using SNTP;
@@ -351,7 +350,7 @@ namespace netLog
           CompilerErrorCollection compilerErrors = null;
           string Fehler = null;
 
-          priv_VirtuelleKanalBerechnung = this.CompileCode(this.rtb_DatenBankBefehl.Text, out Fehler, out compilerErrors);
+          priv_VirtuelleKanalBerechnung = CompileCode(this.rtb_DatenBankBefehl.Text, out Fehler, out compilerErrors);
           richTextBox1.Text = "";
 
           foreach (CompilerError err in compilerErrors)

@@ -15,9 +15,6 @@ using System.IO.Ports;
 
 using SNTP;
 
-using iDatenbankVerbindung;
-using iKommunikation;
-using iNetzwerkVerbindung;
 
 using KommunikationShared;
 using DatenbankVerbindungShared;
@@ -42,7 +39,7 @@ namespace netLog
             CompilerParameters _CompilerParameters = new CompilerParameters();
 
             // configure the compiler
-            _CompilerParameters.ReferencedAssemblies.Add("system.dll");
+            _CompilerParameters.ReferencedAssemblies.Add("System.dll");
             _CompilerParameters.ReferencedAssemblies.Add("KanalBeschreibung.dll");
             _CompilerParameters.CompilerOptions = "/t:library";
             _CompilerParameters.GenerateInMemory = true;
@@ -118,15 +115,15 @@ namespace netLog
             _s_ProgrammCode.AppendLine("\t}");
             _s_ProgrammCode.AppendLine("}");
             out_str_ProgrammCode = _s_ProgrammCode.ToString();
-            StreamWriter file = new System.IO.StreamWriter("C:\\VirtuellerKanal.cs");
+            StreamWriter file = new System.IO.StreamWriter("VirtuellerKanal.cs");
             file.Write(_s_ProgrammCode.ToString());
             file.Close();
             // compile the code        
             CompilerResults _CompilerResults = _CodeDomProvider.CompileAssemblyFromSource(_CompilerParameters, _s_ProgrammCode.ToString());
 
-            if (_CompilerResults.Errors.Count > 0)
+            out_CompilerErrors = _CompilerResults.Errors;
+            if (_CompilerResults.Errors.HasErrors)
             {
-                out_CompilerErrors = _CompilerResults.Errors;
                 Console.WriteLine(_CompilerResults.Errors[0].ErrorText);
                 return null;
             }
