@@ -28,7 +28,7 @@ namespace netLog.Tests
         }
 
         /// <summary>Direct SQL for setup and clean-up, through the plug-in's own Npgsql.</summary>
-        private static void Sql(string Befehl, string Parameter)
+        internal static object Sql(string Befehl, string Parameter)
         {
             Type Typ = Assembly.LoadFrom(Path.Combine(Path.GetDirectoryName(PluginPfad), "Npgsql.dll")).GetType("Npgsql.NpgsqlConnection");
             using (DbConnection Verbindung = (DbConnection)Activator.CreateInstance(Typ, "Host=127.0.0.1;Port=5432;Username=postgres;Database=datensammler;Password="
@@ -41,7 +41,7 @@ namespace netLog.Tests
                 Wert.ParameterName = "p";
                 Wert.Value = Parameter;
                 Kommando.Parameters.Add(Wert);
-                Kommando.ExecuteNonQuery();
+                return Kommando.ExecuteScalar();
             }
         }
 

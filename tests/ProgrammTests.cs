@@ -1,0 +1,200 @@
+using System;
+using System.IO;
+using System.Threading;
+using DatenbankVerbindungShared;
+using Xunit;
+
+namespace netLog.Tests
+{
+    /// <summary>The program's jobs, run through one started program (see Programm.cs).</summary>
+    [Collection("Programm")]
+    public class ProgrammTests
+    {
+        private readonly Programm P;
+        private const string Kanal1 = "f.priv_ComputerListe[0].Schnittstellen[0].Module[0].Kanäle[0]";
+
+        public ProgrammTests(LaufendesProgramm in_Programm)
+        {
+            P = in_Programm.Programm;
+        }
+
+        [Fact]
+        public void Job02_PluginsWerdenGefunden()
+        {
+            Assert.StartsWith("SimulierterBus - Simulation.SimulierterBus", P.Befehl("get f.comboBox1.Items[0]"));
+            Assert.Equal("PostgreSQLVerbindung", P.Befehl("get f.comboBox2.Items[0]"));
+        }
+
+        [Fact]
+        public void Job03_DatenbankIstVerbunden()
+        {
+            Assert.Equal("True", P.Befehl("get f.priv_b_DatenbankVerbindungHergestellt"));
+            Assert.Equal("postgres@127.0.0.1:5432/datensammler", P.Befehl("ruf f.DatenbankPlugins[0].DatenbankVerbindungsName"));
+        }
+
+        [Fact]
+        public void Job04_ZeitServerAbfragenZeigtServerZeit()
+        {
+            P.Befehl("ruf f.b_TimeServerAbfragen_Click - e");
+            Assert.EndsWith(" - 127.0.0.1", P.Warten("get f.l_ServerZeit.Text", A => A.EndsWith("127.0.0.1"), 10));
+            Assert.EndsWith(" - Lokal", P.Befehl("get f.l_RechnerZeit.Text"));
+            Assert.Equal("127.0.0.1", P.Befehl("get f.l_ZeitServer.Text"));
+        }
+
+        [Fact]
+        public void Job05_SchnittstellenImBaum()
+        {
+            Assert.Equal("2", P.Befehl("get f.priv_ComputerListe[0].Schnittstellen.Count"));
+            Assert.Equal("SimBus1", P.Befehl("get f.priv_ComputerListe[0].Schnittstellen[0].SchnittstellenName"));
+            Assert.Equal("2", P.Befehl("get f.uc_BaumStruktur1.tv_Baum.Nodes[0].Nodes.Count"));
+        }
+
+        [Fact]
+        public void Job06_ModulsucheFindetModuleUndLegtTabellenAn()
+        {
+            Assert.Equal("1", P.Befehl("get f.priv_ComputerListe[0].Schnittstellen[0].SchaltModule.Count"));
+            Assert.Equal("1001", P.Befehl("get " + Kanal1 + ".SerienNummer"));
+            Assert.Equal(1L, DatenbankVerbindungTests.Sql("SELECT count(*) FROM information_schema.tables WHERE table_name = @p", "kanal_1001_4"));
+            // The empty interface was handed to the next valid plug-in; there is none, so it keeps none.
+            Assert.Equal("0", P.Befehl("get f.priv_ComputerListe[0].Schnittstellen[1].Module.Count"));
+            Assert.Equal("1", P.Warten("get f.priv_ComputerListe[0].Schnittstellen[1].PluginIndex", A => A == "1"));
+            Assert.Equal("", P.Befehl("get f.priv_ComputerListe[0].Schnittstellen[1].PluginType"));
+        }
+
+        [Fact]
+        public void Job07_WerteAktualisierenKanal()
+        {
+            // The idle poll reads the channel's settings from the bus.
+            Assert.Equal("5", P.Warten("get " + Kanal1 + ".AlarmMinWert", A => A == "5"));
+            Assert.Equal("40", P.Warten("get " + Kanal1 + ".AlarmMaxWert", A => A == "40"));
+        }
+
+        [Fact]
+        public void Job08_AufzeichnungSchreibtWerteUndEreignisse()
+        {
+            string Kanal4 = "f.priv_ComputerListe[0].Schnittstellen[0].Module[0].Kanäle[3]";
+            P.Befehl("set " + Kanal1 + ".VerwendeKanalInAufzeichnung True");
+            P.Befehl("set " + Kanal4 + ".VerwendeKanalInAufzeichnung True");
+            P.Befehl("ruf f.button6_Click - e");
+            try
+            {
+                Assert.Equal("False", P.Warten("get f.uc_BaumStruktur1.Visible", A => A == "False"));
+                // Values of the recorded channel reach the channel and the database; channel 4's
+                // error reaches the log box.
+                Assert.Equal("21.5", P.Warten("get " + Kanal1 + ".Messwert", A => A == "21.5"));
+                Assert.Contains("Messmodul", P.Warten("get f.richTextBox1.Text", A => A.Contains("Messmodul")));
+                Assert.True(Convert.ToInt64(DatenbankVerbindungTests.Sql("SELECT count(*) FROM kanal_1001_1 WHERE wert = 21.5 AND mac = @p", Programm.MAC)) > 0);
+            }
+            finally
+            {
+                P.Befehl("ruf f.button6_Click - e");
+                P.Befehl("set " + Kanal4 + ".VerwendeKanalInAufzeichnung False");
+            }
+            Assert.Equal("False", P.Befehl("get f.priv_b_AufzeichnungStarten"));
+            Assert.Equal("True", P.Warten("get f.uc_BaumStruktur1.Visible", A => A == "True"));
+            Assert.Equal(1001L, DatenbankVerbindungTests.Sql("SELECT fehlercode FROM kanal_1001_1 WHERE fehlercode IN (1000, 1001) AND mac = @p ORDER BY zeitpunkt DESC LIMIT 1", Programm.MAC));
+            Assert.True(Convert.ToInt64(DatenbankVerbindungTests.Sql("SELECT count(*) FROM kanal_1001_4 WHERE fehlercode = 1000 AND mac = @p", Programm.MAC)) > 0);
+        }
+
+        [Fact]
+        public void Job09_SchaltFunktionAusDerDatenbankSchaltetAusgang()
+        {
+            string Xml = "<SchaltAusgänge><SchaltAusgang><SchaltFunktion Typ=\"SchaltFunktionShared.GrenzwertSchaltFunktion, KanalBeschreibung\"><GrenzwertSchaltFunktion>"
+                + "<SerienNummer>1001</SerienNummer><KanalNummer>1</KanalNummer><Grenzwert>10</Grenzwert></GrenzwertSchaltFunktion></SchaltFunktion></SchaltAusgang><SchaltAusgang /></SchaltAusgänge>";
+            iDatenbankVerbindung Db = DatenbankVerbindungTests.PluginErzeugen();
+            Db.VerbindungHerstellen(System.Net.IPAddress.Parse("127.0.0.1"), 5432);
+            Db.SchaltModulKonfigurationSpeichern("", "", Programm.MAC, 2001m, DateTime.UtcNow, Xml);
+            // A new search finds the switch module again and takes its stored configuration.
+            P.Befehl("ruf f.sucheNeuToolStripMenuItem_Click - e");
+            string Ausgang = "f.priv_ComputerListe[0].Schnittstellen[0].SchaltModule[0].SchaltAusgänge[0].ZugewieseneSchaltFunktion";
+            Assert.Equal("10", P.Warten("get " + Ausgang + ".Grenzwert", A => A == "10"));
+            P.Warten("get " + Kanal1 + ".SerienNummer", A => A == "1001");
+            P.Befehl("set " + Kanal1 + ".VerwendeKanalInAufzeichnung True");
+            P.Befehl("ruf f.button6_Click - e");
+            try
+            {
+                // Channel 1 (21.5) is above the limit: the function switches output 0 on the bus.
+                for (int i = 0; i < 120 && !File.ReadAllText(Programm.BusDatei).Contains("Ausgang 0 Wert=1"); i++)
+                    Thread.Sleep(250);
+                Assert.Contains("Ausgang 0 Wert=1", File.ReadAllText(Programm.BusDatei));
+            }
+            finally
+            {
+                P.Befehl("ruf f.button6_Click - e");
+            }
+        }
+
+        [Fact]
+        public void Job10_VirtuellerKanalRechnetInSeineTabelle()
+        {
+            P.Befehl("ruf f.tsmiVirtuellerKanalToolStripMenuItem_Click - e");
+            int Dialog = P.Form("GUIModulKonfiguration.f_VirtuellerKanalKonfiguration");
+            P.Befehl("set F" + Dialog + ".tb_Code.Text 6*7;");
+            P.Befehl("ruf F" + Dialog + ".b_Kompilieren_Click - e");
+            P.Befehl("ruf F" + Dialog + ".b_Übernehmen_Click - e");
+            string Guid = P.Befehl("get f.priv_ComputerListe[0].VirtuelleKanäle[0].GUID").Replace("-", "");
+            P.Befehl("ruf F" + Dialog + ".Close");
+            // The watched channels' next values feed the computation, whose result is stored.
+            object Wert = null;
+            for (int i = 0; i < 120 && Wert == null; i++, Thread.Sleep(250))
+                Wert = DatenbankVerbindungTests.Sql("SELECT wert FROM vkanal_" + Guid + " WHERE mac = @p LIMIT 1", Programm.MAC);
+            Assert.Equal(42.0, Wert);
+        }
+
+        [Fact]
+        public void Job11_CodeTestZeigtCodeUndErgebnis()
+        {
+            P.Befehl("set f.rtb_DatenBankBefehl.Text 6*7;");
+            P.Befehl("ruf f.button3_Click_1 - e");
+            Assert.StartsWith("Berechnung: 42, ", P.Warten("get f.richTextBox1.Text", A => A.StartsWith("Berechnung")));
+            Assert.Contains("namespace VirtuellerKanal.Code", P.Befehl("get f.richTextBox2.Text"));
+        }
+
+        [Fact]
+        public void Job12_BaumKlickÖffnetKanalDialog()
+        {
+            P.Befehl("ruf f.uc_BaumStruktur1.tv_Baum_NodeMouseClick - knoten:K:1001:1");
+            int Dialog = P.Form("GUIModulKonfiguration.f_KanalKonfiguration");
+            Assert.True(Dialog > 0);
+            P.Befehl("ruf F" + Dialog + ".Close");
+            // Ctrl+Alt+F4 unlocks the computer's context menu.
+            P.Befehl("ruf f.priv_KeyDown - keys:Control,Alt,F4");
+            P.Befehl("los f.uc_BaumStruktur1.tv_Baum_NodeMouseClick - knoten:C:" + Programm.MAC);
+            int Menü = -1;
+            for (int i = 0; i < 40 && Menü < 0; i++, Thread.Sleep(250))
+                Menü = P.Form("GUIModulKonfiguration.f_ComputerEinstellungenKontextMenü");
+            Assert.True(Menü > 0);
+            P.Befehl("ruf F" + Menü + ".Close");
+        }
+
+        [Fact]
+        public void Job15_SpracheUmschalten()
+        {
+            P.Befehl("set f.tscb_Sprache.SelectedItem Deutsch");
+            Assert.Equal("Benutzerkonten", P.Befehl("get f.b_UserManagement.Text"));
+            P.Befehl("set f.tscb_Sprache.SelectedItem English");
+            Assert.Equal("User accounts", P.Befehl("get f.b_UserManagement.Text"));
+        }
+
+        [Fact]
+        public void Job17_ProtokollierungEinschalten()
+        {
+            P.Befehl("set f.priv_b_NetzwerkLoggingAktiviert False");
+            P.Befehl("ruf f.priv_KeyDown - keys:Control,Alt,F2");
+            Assert.Equal("True", P.Befehl("get f.priv_b_NetzwerkLoggingAktiviert"));
+            P.Befehl("ruf f.priv_KeyDown - keys:Control,Alt,F3");
+            Assert.Equal("True", P.Befehl("get f.priv_b_FunktionsLoggingAktiviert"));
+            Assert.Contains(": Info", P.Befehl("get f.richTextBox1.Text"));
+        }
+
+        [Fact]
+        public void Job20_FehlerberichtWirdGeschrieben()
+        {
+            long Länge = new FileInfo(FehlerBerichtErstattung.FehlerBerichtErstattung.DateiPfad).Length;
+            P.Befehl("ruf f.button1_Click_1 - e");
+            byte[] Bericht = File.ReadAllBytes(FehlerBerichtErstattung.FehlerBerichtErstattung.DateiPfad);
+            string Neu = System.Text.Encoding.UTF8.GetString(Bericht, (int)Länge, Bericht.Length - (int)Länge);
+            Assert.Contains("netLog.f_netLog.button1_Click_1: System.Exception: blablubb", Neu);
+        }
+    }
+}
