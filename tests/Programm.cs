@@ -28,18 +28,18 @@ namespace netLog.Tests
 
         private readonly Process priv_Prozess;
 
-        /// <summary>Starts the program; with in_b_Adresse the database address is already stored,
-        /// so it connects without asking.</summary>
-        public Programm(bool in_b_Adresse = true, string in_str_Programm = "netLog.Treiber.exe")
+        /// <summary>Starts the program; with in_b_Adresse true the database address is already
+        /// stored, so it connects without asking; false removes it, null keeps the file.</summary>
+        public Programm(bool? in_b_Adresse = true, string in_str_Programm = "netLog.Treiber.exe")
         {
-            if (in_b_Adresse)
+            if (in_b_Adresse == true)
             {
                 Computer Gespeichert = new Computer(IPAddress.Parse("127.0.0.1"), MAC);
                 Gespeichert.IPAdresseDerDatenbank = IPAddress.Parse("127.0.0.1");
                 Gespeichert.PortNummerDerDatenbank = 5432;
                 ByteArray.InDateiSchreiben(AdressDatei, Gespeichert);
             }
-            else
+            else if (in_b_Adresse == false)
                 File.Delete(AdressDatei);
             ProcessStartInfo Start = new ProcessStartInfo("mono", in_str_Programm)
             {
@@ -55,9 +55,50 @@ namespace netLog.Tests
             priv_Prozess = Process.Start(Start);
         }
 
+        /// <summary>Sets a value under the program's registry key in Mono's file registry
+        /// directly: a Registry.SetValue of this process would reach the file only later.</summary>
+        public static void RegistryWertSetzen(string in_str_Schlüssel, string in_str_Name, string in_str_Wert)
+        {
+            string Datei = "/etc/mono/registry/LocalMachine/" + in_str_Schlüssel.Substring(in_str_Schlüssel.IndexOf('\\') + 1).Replace('\\', '/').ToLowerInvariant() + "/values.xml";
+            System.Xml.XmlDocument Werte = new System.Xml.XmlDocument();
+            Werte.Load(Datei);
+            System.Xml.XmlElement Wert = (System.Xml.XmlElement)Werte.DocumentElement.SelectSingleNode("value[@name='" + in_str_Name + "']");
+            if (Wert == null)
+            {
+                Wert = (System.Xml.XmlElement)Werte.DocumentElement.AppendChild(Werte.CreateElement("value"));
+                Wert.SetAttribute("name", in_str_Name);
+                Wert.SetAttribute("type", "string");
+            }
+            Wert.InnerText = in_str_Wert;
+            Werte.Save(Datei);
+        }
+
+        /// <summary>The program's database plug-in, connected, for setting up users.</summary>
+        public static DatenbankVerbindungShared.iDatenbankVerbindung Datenbank()
+        {
+            DatenbankVerbindungShared.iDatenbankVerbindung Db = DatenbankVerbindungTests.PluginErzeugen();
+            Db.VerbindungHerstellen(IPAddress.Parse("127.0.0.1"), 5432);
+            return Db;
+        }
+
+        /// <summary>Waits for an open form of that type and returns its number, or -1.</summary>
+        public int FormWarten(string in_str_Typ, int in_i32_Sekunden = 30)
+        {
+            int Nummer = -1;
+            for (int i = 0; i < in_i32_Sekunden * 4 && Nummer < 0; i++, Thread.Sleep(250))
+                Nummer = Form(in_str_Typ);
+            return Nummer;
+        }
+
         public bool Beendet(int in_i32_Sekunden)
         {
             return priv_Prozess.WaitForExit(in_i32_Sekunden * 1000);
+        }
+
+        /// <summary>True once the main window is closed (under Mono the process may linger a little).</summary>
+        public bool Geschlossen(int in_i32_Sekunden)
+        {
+            return Beendet(in_i32_Sekunden) || Warten("get f.IsDisposed", A => A == "True" || A.Contains("handle"), 1) != "False";
         }
 
         /// <summary>One command of the driver (see Treiber.cs); returns its answer or throws.</summary>

@@ -46,7 +46,8 @@ namespace netLog.Tests
         {
             Assert.Equal("2", P.Befehl("get f.priv_ComputerListe[0].Schnittstellen.Count"));
             Assert.Equal("SimBus1", P.Befehl("get f.priv_ComputerListe[0].Schnittstellen[0].SchnittstellenName"));
-            Assert.Equal("2", P.Befehl("get f.uc_BaumStruktur1.tv_Baum.Nodes[0].Nodes.Count"));
+            Assert.Equal("S:SimBus1", P.Befehl("get f.uc_BaumStruktur1.tv_Baum.Nodes[0].Nodes[0].Name"));
+            Assert.Equal("S:SimBus2", P.Befehl("get f.uc_BaumStruktur1.tv_Baum.Nodes[0].Nodes[1].Name"));
         }
 
         [Fact]
@@ -160,11 +161,27 @@ namespace netLog.Tests
             // Ctrl+Alt+F4 unlocks the computer's context menu.
             P.Befehl("ruf f.priv_KeyDown - keys:Control,Alt,F4");
             P.Befehl("los f.uc_BaumStruktur1.tv_Baum_NodeMouseClick - knoten:C:" + Programm.MAC);
-            int Menü = -1;
-            for (int i = 0; i < 40 && Menü < 0; i++, Thread.Sleep(250))
-                Menü = P.Form("GUIModulKonfiguration.f_ComputerEinstellungenKontextMenü");
+            int Menü = P.FormWarten("GUIModulKonfiguration.f_ComputerEinstellungenKontextMenü");
             Assert.True(Menü > 0);
             P.Befehl("ruf F" + Menü + ".Close");
+        }
+
+        [Fact]
+        public void Job13_BenutzerkontoAnlegen()
+        {
+            string Name = "konto_" + DateTime.UtcNow.Ticks;
+            P.Befehl("los f.b_UserManagement_Click - e");
+            int Dialog = P.FormWarten("UserManagement.Form1");
+            P.Befehl("set F" + Dialog + ".tb_Benutzer.Text " + Name);
+            P.Befehl("set F" + Dialog + ".tb_Passwort.Text geheim");
+            P.Befehl("set F" + Dialog + ".cb_Aufzeichnung.Checked True");
+            P.Befehl("ruf F" + Dialog + ".b_Speichern_Click - e");
+            P.Befehl("ruf F" + Dialog + ".Close");
+            bool R1, R2, R3;
+            iDatenbankVerbindung Db = Programm.Datenbank();
+            Assert.True(Db.AuthentifizierungPrüfen(Name, "geheim", out R1, out R2, out R3) >= 0);
+            Assert.Equal(new[] { false, true, false }, new[] { R1, R2, R3 });
+            Db.BenutzerLöschen(Name);
         }
 
         [Fact]
@@ -185,6 +202,31 @@ namespace netLog.Tests
             P.Befehl("ruf f.priv_KeyDown - keys:Control,Alt,F3");
             Assert.Equal("True", P.Befehl("get f.priv_b_FunktionsLoggingAktiviert"));
             Assert.Contains(": Info", P.Befehl("get f.richTextBox1.Text"));
+        }
+
+        [Fact]
+        public void Job18_AnzeigeClientWirdBedient()
+        {
+            string Name = "client_" + DateTime.UtcNow.Ticks;
+            iDatenbankVerbindung Db = Programm.Datenbank();
+            Db.BenutzerSpeichern(Name, "geheim", true, true, true);
+            try
+            {
+                System.Diagnostics.ProcessStartInfo Start = new System.Diagnostics.ProcessStartInfo("mono",
+                    "AnzeigeClient.exe 127.0.0.1 50661 " + Name + " geheim AlleSchnittstellenAnfordern KanalAnzeigeAnfordern")
+                { WorkingDirectory = Programm.Bin, UseShellExecute = false, RedirectStandardOutput = true };
+                System.Diagnostics.Process Client = System.Diagnostics.Process.Start(Start);
+                string Ausgabe = Client.StandardOutput.ReadToEnd();
+                Client.WaitForExit();
+                Assert.Contains("IdentifizierungAnfordern", Ausgabe);
+                Assert.Contains("BenutzerAuthentifizieren", Ausgabe);
+                Assert.Contains("SchnittstelleGefunden", Ausgabe);
+                Assert.Contains("KanalKonfiguration ", Ausgabe);
+            }
+            finally
+            {
+                Db.BenutzerLöschen(Name);
+            }
         }
 
         [Fact]
