@@ -81,13 +81,13 @@ namespace netLog.Tests
             return Db;
         }
 
-        /// <summary>Waits for an open form of that type and returns its number, or -1.</summary>
-        public int FormWarten(string in_str_Typ, int in_i32_Sekunden = 30)
+        /// <summary>Waits for an open form of that type and returns its path root, or null.</summary>
+        public string FormWarten(string in_str_Typ, int in_i32_Sekunden = 30)
         {
-            int Nummer = -1;
-            for (int i = 0; i < in_i32_Sekunden * 4 && Nummer < 0; i++, Thread.Sleep(250))
-                Nummer = Form(in_str_Typ);
-            return Nummer;
+            string Wurzel = null;
+            for (int i = 0; i < in_i32_Sekunden * 4 && Wurzel == null; i++, Thread.Sleep(250))
+                Wurzel = Form(in_str_Typ);
+            return Wurzel;
         }
 
         public bool Beendet(int in_i32_Sekunden)
@@ -138,13 +138,13 @@ namespace netLog.Tests
             return Antwort;
         }
 
-        /// <summary>The number of the open form of that type, or -1.</summary>
-        public int Form(string in_str_Typ)
+        /// <summary>The path root ("F" and its window handle) of an open form of that type, or null.</summary>
+        public string Form(string in_str_Typ)
         {
             foreach (string Eintrag in Befehl("formen").Split(';'))
                 if (Eintrag.Split(':')[1] == in_str_Typ)
-                    return int.Parse(Eintrag.Split(':')[0]);
-            return -1;
+                    return "F" + Eintrag.Split(':')[0];
+            return null;
         }
 
         public void Dispose()

@@ -27,10 +27,10 @@ namespace netLog.Tests
         /// <summary>Answers the password dialog that the program shows and returns what follows.</summary>
         private static void PasswortEingeben(Programm P, string in_str_Benutzer, string in_str_Passwort)
         {
-            int Dialog = P.FormWarten("f_PasswortEingabeFeld.Form1");
-            P.Befehl("set F" + Dialog + ".tb_BenutzerName.Text " + in_str_Benutzer);
-            P.Befehl("set F" + Dialog + ".tb_Passwort.Text " + in_str_Passwort);
-            P.Befehl("ruf F" + Dialog + ".b_OK.PerformClick");
+            string Dialog = P.FormWarten("f_PasswortEingabeFeld.Form1");
+            P.Befehl("set " + Dialog + ".tb_BenutzerName.Text " + in_str_Benutzer);
+            P.Befehl("set " + Dialog + ".tb_Passwort.Text " + in_str_Passwort);
+            P.Befehl("ruf " + Dialog + ".b_OK.PerformClick");
         }
 
         [Fact]
@@ -52,13 +52,13 @@ namespace netLog.Tests
         {
             using (Programm P = new Programm(false))
             {
-                int Dialog = P.FormWarten("uiModul_GUI_Konfiguration.f_DatenbankVerbindungHerstellen");
-                Assert.Equal("127.0.0.1", P.Befehl("get F" + Dialog + ".tb_IPAdresse.Text"));
-                Assert.Equal("5432", P.Befehl("get F" + Dialog + ".tb_PortNummer.Text"));
-                P.Befehl("ruf F" + Dialog + ".b_Abbrechen.PerformClick");
-                int Meldung = P.FormWarten("System.Windows.Forms.MessageBox+MessageBoxForm");
-                Assert.Equal(Lokalisierung.Properties.Resources.Labels_DatenbankVerbindung, P.Befehl("get F" + Meldung + ".Text"));
-                P.Befehl("los F" + Meldung + ".Close");
+                string Dialog = P.FormWarten("uiModul_GUI_Konfiguration.f_DatenbankVerbindungHerstellen");
+                Assert.Equal("127.0.0.1", P.Befehl("get " + Dialog + ".tb_IPAdresse.Text"));
+                Assert.Equal("5432", P.Befehl("get " + Dialog + ".tb_PortNummer.Text"));
+                P.Befehl("ruf " + Dialog + ".b_Abbrechen.PerformClick");
+                string Meldung = P.FormWarten("System.Windows.Forms.MessageBox+MessageBoxForm");
+                Assert.Equal(Lokalisierung.Properties.Resources.Labels_DatenbankVerbindung, P.Befehl("get " + Meldung + ".Text"));
+                P.Befehl("los " + Meldung + ".Close");
                 Assert.True(P.Geschlossen(30));
             }
         }
@@ -77,13 +77,13 @@ namespace netLog.Tests
                     // A wrong password is refused with a message.
                     P.Befehl("los f.tsmi_DatenbankÄndern_Click - e");
                     PasswortEingeben(P, Name, "falsch");
-                    int Meldung = P.FormWarten("System.Windows.Forms.MessageBox+MessageBoxForm");
-                    Assert.Equal(string.Format(Lokalisierung.Properties.Resources.MeldungsTexte_AuthentifizierenFehlgeschlagen, Lokalisierung.Properties.Resources.Labels_Datensammler), P.Befehl("get F" + Meldung + ".Text"));
-                    P.Befehl("ruf F" + Meldung + ".Close");
+                    string Meldung = P.FormWarten("System.Windows.Forms.MessageBox+MessageBoxForm");
+                    Assert.Equal(string.Format(Lokalisierung.Properties.Resources.MeldungsTexte_AuthentifizierenFehlgeschlagen, Lokalisierung.Properties.Resources.Labels_Datensammler), P.Befehl("get " + Meldung + ".Text"));
+                    P.Befehl("ruf " + Meldung + ".Close");
                     P.Befehl("los f.tsmi_DatenbankÄndern_Click - e");
                     PasswortEingeben(P, Name, "geheim");
-                    int Dialog = P.FormWarten("uiModul_GUI_Konfiguration.f_DatenbankVerbindungHerstellen");
-                    P.Befehl("ruf F" + Dialog + ".b_OK.PerformClick");
+                    string Dialog = P.FormWarten("uiModul_GUI_Konfiguration.f_DatenbankVerbindungHerstellen");
+                    P.Befehl("ruf " + Dialog + ".b_OK.PerformClick");
                     // The program connects to the new address and then closes, asking for a password.
                     string Verbunden = Lokalisierung.Properties.Resources.Labels_DatenbankVerbindung + " " + Lokalisierung.Properties.Resources.Labels_OK;
                     Assert.Equal(Verbunden, P.Warten("get f.tssl_StatusText.Text", A => A == Verbunden));
@@ -143,8 +143,8 @@ namespace netLog.Tests
                     // Refused while recording.
                     P.Befehl("ruf f.button6_Click - e");
                     P.Befehl("los f.Close");
-                    int Meldung = P.FormWarten("System.Windows.Forms.MessageBox+MessageBoxForm");
-                    P.Befehl("ruf F" + Meldung + ".Close");
+                    string Meldung = P.FormWarten("System.Windows.Forms.MessageBox+MessageBoxForm");
+                    P.Befehl("ruf " + Meldung + ".Close");
                     P.Befehl("ruf f.button6_Click - e");
                     P.Befehl("set f.tscb_Sprache.SelectedItem Deutsch");
                     File.Delete(Programm.AdressDatei);
@@ -157,7 +157,7 @@ namespace netLog.Tests
                 {
                     // The stored address is used: no address dialog, connected.
                     Assert.Equal("True", P.Warten("get f.priv_b_DatenbankVerbindungHergestellt", A => A == "True"));
-                    Assert.Equal(-1, P.Form("uiModul_GUI_Konfiguration.f_DatenbankVerbindungHerstellen"));
+                    Assert.Null(P.Form("uiModul_GUI_Konfiguration.f_DatenbankVerbindungHerstellen"));
                     // The language chosen before closing is stored.
                     Assert.Equal("Benutzerkonten", P.Befehl("get f.b_UserManagement.Text"));
                 }

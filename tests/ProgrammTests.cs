@@ -129,12 +129,12 @@ namespace netLog.Tests
         public void Job10_VirtuellerKanalRechnetInSeineTabelle()
         {
             P.Befehl("ruf f.tsmiVirtuellerKanalToolStripMenuItem_Click - e");
-            int Dialog = P.Form("GUIModulKonfiguration.f_VirtuellerKanalKonfiguration");
-            P.Befehl("set F" + Dialog + ".tb_Code.Text 6*7;");
-            P.Befehl("ruf F" + Dialog + ".b_Kompilieren_Click - e");
-            P.Befehl("ruf F" + Dialog + ".b_Übernehmen_Click - e");
+            string Dialog = P.Form("GUIModulKonfiguration.f_VirtuellerKanalKonfiguration");
+            P.Befehl("set " + Dialog + ".tb_Code.Text 6*7;");
+            P.Befehl("ruf " + Dialog + ".b_Kompilieren_Click - e");
+            P.Befehl("ruf " + Dialog + ".b_Übernehmen_Click - e");
             string Guid = P.Befehl("get f.priv_ComputerListe[0].VirtuelleKanäle[0].GUID").Replace("-", "");
-            P.Befehl("ruf F" + Dialog + ".Close");
+            P.Befehl("ruf " + Dialog + ".Close");
             // The watched channels' next values feed the computation, whose result is stored.
             object Wert = null;
             for (int i = 0; i < 120 && Wert == null; i++, Thread.Sleep(250))
@@ -155,15 +155,15 @@ namespace netLog.Tests
         public void Job12_BaumKlickÖffnetKanalDialog()
         {
             P.Befehl("ruf f.uc_BaumStruktur1.tv_Baum_NodeMouseClick - knoten:K:1001:1");
-            int Dialog = P.Form("GUIModulKonfiguration.f_KanalKonfiguration");
-            Assert.True(Dialog > 0);
-            P.Befehl("ruf F" + Dialog + ".Close");
+            string Dialog = P.Form("GUIModulKonfiguration.f_KanalKonfiguration");
+            Assert.NotNull(Dialog);
+            P.Befehl("ruf " + Dialog + ".Close");
             // Ctrl+Alt+F4 unlocks the computer's context menu.
             P.Befehl("ruf f.priv_KeyDown - keys:Control,Alt,F4");
             P.Befehl("los f.uc_BaumStruktur1.tv_Baum_NodeMouseClick - knoten:C:" + Programm.MAC);
-            int Menü = P.FormWarten("GUIModulKonfiguration.f_ComputerEinstellungenKontextMenü");
-            Assert.True(Menü > 0);
-            P.Befehl("ruf F" + Menü + ".Close");
+            string Menü = P.FormWarten("GUIModulKonfiguration.f_ComputerEinstellungenKontextMenü");
+            Assert.NotNull(Menü);
+            P.Befehl("ruf " + Menü + ".Close");
         }
 
         [Fact]
@@ -171,12 +171,12 @@ namespace netLog.Tests
         {
             string Name = "konto_" + DateTime.UtcNow.Ticks;
             P.Befehl("los f.b_UserManagement_Click - e");
-            int Dialog = P.FormWarten("UserManagement.Form1");
-            P.Befehl("set F" + Dialog + ".tb_Benutzer.Text " + Name);
-            P.Befehl("set F" + Dialog + ".tb_Passwort.Text geheim");
-            P.Befehl("set F" + Dialog + ".cb_Aufzeichnung.Checked True");
-            P.Befehl("ruf F" + Dialog + ".b_Speichern_Click - e");
-            P.Befehl("ruf F" + Dialog + ".Close");
+            string Dialog = P.FormWarten("UserManagement.Form1");
+            P.Befehl("set " + Dialog + ".tb_Benutzer.Text " + Name);
+            P.Befehl("set " + Dialog + ".tb_Passwort.Text geheim");
+            P.Befehl("set " + Dialog + ".cb_Aufzeichnung.Checked True");
+            P.Befehl("ruf " + Dialog + ".b_Speichern_Click - e");
+            P.Befehl("ruf " + Dialog + ".Close");
             bool R1, R2, R3;
             iDatenbankVerbindung Db = Programm.Datenbank();
             Assert.True(Db.AuthentifizierungPrüfen(Name, "geheim", out R1, out R2, out R3) >= 0);

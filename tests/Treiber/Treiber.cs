@@ -15,8 +15,8 @@ namespace netLog.Tests
     ///   set &lt;pfad&gt; &lt;wert&gt;      sets it
     ///   ruf &lt;pfad&gt; [arg ...]    calls a method and waits for it
     ///   los &lt;pfad&gt; [arg ...]    calls a method without waiting (e.g. one that shows a dialog)
-    ///   formen                  the open forms: index, type, text
-    /// A path starts at f (the main form) or F&lt;n&gt; (open form n) and follows .Name and [i].
+    ///   formen                  the open forms: window handle, type, text
+    /// A path starts at f (the main form) or F&lt;handle&gt; (an open form) and follows .Name and [i].
     /// Arguments: "-" is null, "e" is EventArgs.Empty, "keys:A,B" a KeyEventArgs, "knoten:Name" a
     /// click on the tree node of that name, else text
     /// converted to the parameter type. Each answer is one line: "= wert" or "! fehler".
@@ -67,7 +67,7 @@ namespace netLog.Tests
             switch (Teile[0])
             {
                 case "formen":
-                    return string.Join(";", Application.OpenForms.Cast<Form>().Select((F, I) => I + ":" + F.GetType().FullName + ":" + F.Text));
+                    return string.Join(";", Application.OpenForms.Cast<Form>().Select(F => F.Handle + ":" + F.GetType().FullName + ":" + F.Text));
                 case "get":
                     return Wert(Teile[1]);
                 case "set":
@@ -117,7 +117,7 @@ namespace netLog.Tests
         private static MemberInfo Auflösen(string Pfad, out object Ziel)
         {
             string[] Glieder = Pfad.Split('.');
-            Ziel = Glieder[0] == "f" ? Haupt : Application.OpenForms[int.Parse(Glieder[0].Substring(1))];
+            Ziel = Glieder[0] == "f" ? Haupt : Control.FromHandle(new IntPtr(long.Parse(Glieder[0].Substring(1))));
             MemberInfo Letztes = null;
             for (int I = 1; I < Glieder.Length; I++)
             {
