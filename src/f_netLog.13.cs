@@ -1,6 +1,7 @@
 using System;
 using System.Net;
 using System.Reflection;
+using System.Windows.Forms;
 
 using KanalBeschreibung;
 using KommunikationShared;
@@ -63,61 +64,37 @@ namespace netLog
 
         private void Datenbank_KanalTabelleAnlegen(Guid in_GUID, Authentifizierung in_Authentifizierung)
         {
-            try
-            {
-                lock (privObjLock)
-                {
-                    DatenbankPlugins[0].KanalTabelleAnlegen(in_GUID);
-                }
-            }
-            catch (Exception Ex)
-            {
-                FehlerBerichtErstattung.FehlerBerichtErstattung.Erzeugen(null, GetType(), MethodBase.GetCurrentMethod(), Ex);
-            }
+            DatenbankAufrufen(MethodBase.GetCurrentMethod(), delegate { DatenbankPlugins[0].KanalTabelleAnlegen(in_GUID); });
         }
 
         private void Datenbank_KanalTabelleAnlegen(decimal in_SerienNummer, short in_KanalNummer, Authentifizierung in_Authentifizierung)
         {
-            try
-            {
-                lock (privObjLock)
-                {
-                    DatenbankPlugins[0].KanalTabelleAnlegen(in_SerienNummer, in_KanalNummer);
-                }
-            }
-            catch (Exception Ex)
-            {
-                FehlerBerichtErstattung.FehlerBerichtErstattung.Erzeugen(null, GetType(), MethodBase.GetCurrentMethod(), Ex);
-            }
+            DatenbankAufrufen(MethodBase.GetCurrentMethod(), delegate { DatenbankPlugins[0].KanalTabelleAnlegen(in_SerienNummer, in_KanalNummer); });
         }
 
         private void Datenbank_NeuenMesswertSchreiben(Guid in_GUID, long in_FehlerCode, long in_StatusCode, DateTime in_Zeitpunkt, object in_Wert, string in_str_MACAdresse, Authentifizierung in_Authentifizierung)
         {
-            try
-            {
-                lock (privObjLock)
-                {
-                    DatenbankPlugins[0].NeuenMesswertSchreiben(in_GUID, in_FehlerCode, in_StatusCode, in_Zeitpunkt, WertAlsDouble(in_Wert), in_str_MACAdresse);
-                }
-            }
-            catch (Exception Ex)
-            {
-                FehlerBerichtErstattung.FehlerBerichtErstattung.Erzeugen(null, GetType(), MethodBase.GetCurrentMethod(), Ex);
-            }
+            DatenbankAufrufen(MethodBase.GetCurrentMethod(), delegate { DatenbankPlugins[0].NeuenMesswertSchreiben(in_GUID, in_FehlerCode, in_StatusCode, in_Zeitpunkt, WertAlsDouble(in_Wert), in_str_MACAdresse); });
         }
 
         private void Datenbank_NeuenMesswertSchreiben(decimal in_SerienNummer, short in_KanalNummer, long in_FehlerCode, long in_StatusCode, DateTime in_Zeitpunkt, object in_Wert, string in_str_MACAdresse, Authentifizierung in_Authentifizierung)
+        {
+            DatenbankAufrufen(MethodBase.GetCurrentMethod(), delegate { DatenbankPlugins[0].NeuenMesswertSchreiben(in_SerienNummer, in_KanalNummer, in_FehlerCode, in_StatusCode, in_Zeitpunkt, WertAlsDouble(in_Wert), in_str_MACAdresse); });
+        }
+
+        /// <summary>Ruft das Datenbank-Plugin unter privObjLock auf; ein Fehler wird berichtet, nicht weitergegeben.</summary>
+        private void DatenbankAufrufen(MethodBase in_Methode, MethodInvoker in_Aufruf)
         {
             try
             {
                 lock (privObjLock)
                 {
-                    DatenbankPlugins[0].NeuenMesswertSchreiben(in_SerienNummer, in_KanalNummer, in_FehlerCode, in_StatusCode, in_Zeitpunkt, WertAlsDouble(in_Wert), in_str_MACAdresse);
+                    in_Aufruf();
                 }
             }
             catch (Exception Ex)
             {
-                FehlerBerichtErstattung.FehlerBerichtErstattung.Erzeugen(null, GetType(), MethodBase.GetCurrentMethod(), Ex);
+                FehlerBerichtErstattung.FehlerBerichtErstattung.Erzeugen(null, GetType(), in_Methode, Ex);
             }
         }
 
@@ -128,47 +105,17 @@ namespace netLog
 
         private void Datenbank_NeuenZustandSchreiben(decimal in_SerienNummer, short in_KanalNummer, long in_FehlerCode, long in_StatusCode, DateTime in_Zeitpunkt)
         {
-            try
-            {
-                lock (privObjLock)
-                {
-                    DatenbankPlugins[0].NeuenZustandSchreiben(in_SerienNummer, in_KanalNummer, in_FehlerCode, in_StatusCode, in_Zeitpunkt);
-                }
-            }
-            catch (Exception Ex)
-            {
-                FehlerBerichtErstattung.FehlerBerichtErstattung.Erzeugen(null, GetType(), MethodBase.GetCurrentMethod(), Ex);
-            }
+            DatenbankAufrufen(MethodBase.GetCurrentMethod(), delegate { DatenbankPlugins[0].NeuenZustandSchreiben(in_SerienNummer, in_KanalNummer, in_FehlerCode, in_StatusCode, in_Zeitpunkt); });
         }
 
         private void Datenbank_ModulEigenschaftenÄndern(KanalBeschreibung.KanalBeschreibung.Kanal in_Kanal, Authentifizierung in_Authentifizierung)
         {
-            try
-            {
-                lock (privObjLock)
-                {
-                    DatenbankPlugins[0].ModulEigenschaftenSpeichern(in_Kanal, KorrigierteUniverselleUhrzeit);
-                }
-            }
-            catch (Exception Ex)
-            {
-                FehlerBerichtErstattung.FehlerBerichtErstattung.Erzeugen(null, GetType(), MethodBase.GetCurrentMethod(), Ex);
-            }
+            DatenbankAufrufen(MethodBase.GetCurrentMethod(), delegate { DatenbankPlugins[0].ModulEigenschaftenSpeichern(in_Kanal, KorrigierteUniverselleUhrzeit); });
         }
 
         private void Datenbank_KanalKonfigurationÄndern(KanalBeschreibung.KanalBeschreibung.Kanal in_Kanal, DateTime in_Zeitpunkt, Authentifizierung in_Authentifizierung)
         {
-            try
-            {
-                lock (privObjLock)
-                {
-                    DatenbankPlugins[0].KanalKonfigurationSpeichern(in_Kanal, in_Zeitpunkt);
-                }
-            }
-            catch (Exception Ex)
-            {
-                FehlerBerichtErstattung.FehlerBerichtErstattung.Erzeugen(null, GetType(), MethodBase.GetCurrentMethod(), Ex);
-            }
+            DatenbankAufrufen(MethodBase.GetCurrentMethod(), delegate { DatenbankPlugins[0].KanalKonfigurationSpeichern(in_Kanal, in_Zeitpunkt); });
         }
 
         #endregion Datenbank
