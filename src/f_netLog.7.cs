@@ -265,6 +265,7 @@ namespace netLog
       this.BeginInvoke((MethodInvoker)delegate {
         f_SchaltModulKonfiguration f = new f_SchaltModulKonfiguration();
         f.SchaltModul = e.SchaltModul;
+        f.DatenbankVerbindung = DatenbankPlugins[0];
         f.evh_FensterWirdGeschlossen += new f_SchaltModulKonfiguration.FensterWirdGeschlossenEventHandler(this._SchaltModulKonfiguration_evh_FensterWirdGeschlossen);
         f.Sprache = this.Sprache;
         f.Show();

@@ -98,30 +98,47 @@ namespace netLog.Tests
         }
 
         [Fact]
-        public void Job09_SchaltFunktionAusDerDatenbankSchaltetAusgang()
+        public void Job09_SchaltFunktionSchaltetAusgang()
         {
-            string Xml = "<SchaltAusgänge><SchaltAusgang><SchaltFunktion Typ=\"SchaltFunktionShared.GrenzwertSchaltFunktion, KanalBeschreibung\"><GrenzwertSchaltFunktion>"
-                + "<SerienNummer>1001</SerienNummer><KanalNummer>1</KanalNummer><Grenzwert>10</Grenzwert></GrenzwertSchaltFunktion></SchaltFunktion></SchaltAusgang><SchaltAusgang /></SchaltAusgänge>";
-            iDatenbankVerbindung Db = DatenbankVerbindungTests.PluginErzeugen();
-            Db.VerbindungHerstellen(System.Net.IPAddress.Parse("127.0.0.1"), 5432);
-            Db.SchaltModulKonfigurationSpeichern("", "", Programm.MAC, 2001m, DateTime.UtcNow, Xml);
-            // A new search finds the switch module again and takes its stored configuration.
-            P.Befehl("ruf f.sucheNeuToolStripMenuItem_Click - e");
             string Ausgang = "f.priv_ComputerListe[0].Schnittstellen[0].SchaltModule[0].SchaltAusgänge[0].ZugewieseneSchaltFunktion";
-            Assert.Equal("10", P.Warten("get " + Ausgang + ".Grenzwert", A => A == "10"));
-            P.Warten("get " + Kanal1 + ".SerienNummer", A => A == "1001");
-            P.Befehl("set " + Kanal1 + ".VerwendeKanalInAufzeichnung True");
-            P.Befehl("ruf f.button6_Click - e");
+            Action<string> Aufzeichnen = Erwartet =>
+            {
+                P.Befehl("set " + Kanal1 + ".VerwendeKanalInAufzeichnung True");
+                P.Befehl("ruf f.button6_Click - e");
+                try
+                {
+                    for (int i = 0; i < 120 && !File.ReadAllText(Programm.BusDatei).Contains(Erwartet); i++)
+                        Thread.Sleep(250);
+                    Assert.Contains(Erwartet, File.ReadAllText(Programm.BusDatei));
+                }
+                finally
+                {
+                    P.Befehl("ruf f.button6_Click - e");
+                }
+            };
             try
             {
-                // Channel 1 (21.5) is above the limit: the function switches output 0 on the bus.
-                for (int i = 0; i < 120 && !File.ReadAllText(Programm.BusDatei).Contains("Ausgang 0 Wert=1"); i++)
-                    Thread.Sleep(250);
-                Assert.Contains("Ausgang 0 Wert=1", File.ReadAllText(Programm.BusDatei));
+                // The first function assigned in the dialog switches output 0 on the bus: channel 1 (21.5) is above 10.
+                P.Befehl("ruf f.uc_BaumStruktur1.tv_Baum_NodeMouseClick - knoten:SM:2001");
+                string Dialog = P.FormWarten("GUIModulKonfiguration.f_SchaltModulKonfiguration");
+                P.Befehl("set " + Dialog + ".tb_SerienNummer.Text 1001");
+                P.Befehl("set " + Dialog + ".tb_KanalNummer.Text 1");
+                P.Befehl("set " + Dialog + ".tb_Grenzwert.Text 10");
+                P.Befehl("ruf " + Dialog + ".b_Zuweisen.PerformClick");
+                P.Befehl("ruf " + Dialog + ".Close");
+                Aufzeichnen("Ausgang 0 Wert=1");
+                // A configuration stored in the database comes with a new search: above 30 switches output 0 off.
+                string Xml = "<SchaltAusgänge><SchaltAusgang><SchaltFunktion Typ=\"SchaltFunktionShared.GrenzwertSchaltFunktion, KanalBeschreibung\"><GrenzwertSchaltFunktion>"
+                    + "<SerienNummer>1001</SerienNummer><KanalNummer>1</KanalNummer><Grenzwert>30</Grenzwert></GrenzwertSchaltFunktion></SchaltFunktion></SchaltAusgang><SchaltAusgang /></SchaltAusgänge>";
+                Programm.Datenbank().SchaltModulKonfigurationSpeichern("", "", Programm.MAC, 2001m, DateTime.UtcNow, Xml);
+                P.Befehl("ruf f.sucheNeuToolStripMenuItem_Click - e");
+                Assert.Equal("30", P.Warten("get " + Ausgang + ".Grenzwert", A => A == "30"));
+                P.Warten("get " + Kanal1 + ".SerienNummer", A => A == "1001");
+                Aufzeichnen("Ausgang 0 Wert=0");
             }
             finally
             {
-                P.Befehl("ruf f.button6_Click - e");
+                DatenbankVerbindungTests.Sql("DELETE FROM schaltmodulkonfigurationen WHERE mac = @p", Programm.MAC);
             }
         }
 

@@ -31,6 +31,7 @@ namespace GUIModulKonfiguration
         public event FensterWirdGeschlossenEventHandler evh_FensterWirdGeschlossen;
 
         private KanalBeschreibung.KanalBeschreibung.SchaltModul priv_SchaltModul;
+        private DatenbankVerbindungShared.iDatenbankVerbindung priv_DatenbankVerbindung;
 
         private Label l_SchaltModul;
         private ComboBox cb_Ausgang;
@@ -105,6 +106,12 @@ namespace GUIModulKonfiguration
             }
         }
 
+        /// <summary>Die Datenbankverbindung, aus der eine zugewiesene Funktion ihren Kanalwert liest.</summary>
+        public DatenbankVerbindungShared.iDatenbankVerbindung DatenbankVerbindung
+        {
+            set { priv_DatenbankVerbindung = value; }
+        }
+
         public CultureInfo Sprache
         {
             set { global::Lokalisierung.Lokalisierung.Sprache = value; }
@@ -138,17 +145,7 @@ namespace GUIModulKonfiguration
             }
 
             GrenzwertSchaltFunktion _Funktion = new GrenzwertSchaltFunktion(dec_SerienNummer, i16_KanalNummer, dbl_Grenzwert);
-            // Die Datenbankverbindung setzt das Programm nur nach dem Laden; eine vorhandene
-            // Funktion des Moduls gibt sie hier weiter.
-            foreach (KanalBeschreibung.KanalBeschreibung.SchaltAusgang _Vorhanden in priv_SchaltModul.SchaltAusgänge)
-            {
-                iSchaltFunktion _Alt = _Vorhanden == null ? null : _Vorhanden.ZugewieseneSchaltFunktion as iSchaltFunktion;
-                if (_Alt != null && _Alt.DatenbankVerbindung != null)
-                {
-                    _Funktion.DatenbankVerbindung = _Alt.DatenbankVerbindung;
-                    break;
-                }
-            }
+            _Funktion.DatenbankVerbindung = priv_DatenbankVerbindung;
 
             int i32_Ausgang = cb_Ausgang.SelectedIndex;
             if (priv_SchaltModul.SchaltAusgänge[i32_Ausgang] == null)
