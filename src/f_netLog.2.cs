@@ -265,7 +265,7 @@ namespace netLog
                 //Die Menüpunkte werden mit den zugehörigen Werten synchronisiert.
                 this.tsmi_AutomatischeModulsuche.Checked = priv_b_AutomatischeModulsucheAktiviert;
                 this.tsmi_AutomatischKenndatenLesen.Checked = priv_b_AutomatischerParameterCheck;
-                this.tsmiVirtuellerKanalToolStripMenuItem.Checked = priv_b_ZyklusZeitMeldungenAnzeigen;
+                this.tsmiZyklusZeitÜberschrittenMeldungToolStripMenuItem.Checked = priv_b_ZyklusZeitMeldungenAnzeigen;
                 this.tsmiNetzwerkFunktionToolStripMenuItem.Checked = priv_b_NetzerkFunktionalität;
 
                 UpdateUI();

@@ -103,27 +103,43 @@ namespace netLog.Tests
             string Schlüssel;
             using (Programm P = new Programm())
                 Schlüssel = P.Befehl("get f.priv_str_RegistryKey");
-            Programm.RegistryWertSetzen(Schlüssel, "SpezialFunktionenAktivieren", "True");
-            Programm.RegistryWertSetzen(Schlüssel, "AutomatischeModulsucheAktiv", "True");
+            string Name = "spezial_" + DateTime.UtcNow.Ticks;
+            iDatenbankVerbindung Db = Programm.Datenbank();
+            Db.BenutzerSpeichern(Name, "geheim", true, true, true);
+            foreach (string Wert in new[] { "SpezialFunktionenAktivieren", "AutomatischeModulsucheAktiv", "NetzwerkFunktion", "ZyklusZeitMeldungen" })
+                Programm.RegistryWertSetzen(Schlüssel, Wert, "True");
             try
             {
                 using (Programm P = new Programm())
                 {
+                    P.Warten("get f.priv_ComputerListe[0].Schnittstellen[0].Module[0].Kanäle.Count", A => A == "4");
                     Assert.Equal("True", P.Befehl("get f.tsmiSpezialFunktionenToolStripMenuItem.Available"));
+                    // The stored settings show at start.
                     Assert.Equal("True", P.Befehl("get f.tsmi_AutomatischeModulsuche.Checked"));
+                    Assert.Equal("True", P.Befehl("get f.tsmiNetzwerkFunktionToolStripMenuItem.Checked"));
+                    Assert.Equal("True", P.Befehl("get f.tsmiZyklusZeitÜberschrittenMeldungToolStripMenuItem.Checked"));
                     P.Befehl("ruf f.tsmi_AutomatischeModulsuche.PerformClick");
                     Assert.Equal("False", P.Befehl("get f.priv_b_AutomatischeModulsucheAktiviert"));
                     P.Befehl("ruf f.tsmi_AutomatischKenndatenLesen.PerformClick");
                     Assert.Equal(P.Befehl("get f.tsmi_AutomatischKenndatenLesen.Checked"), P.Befehl("get f.priv_b_AutomatischerParameterCheck"));
-                    P.Befehl("ruf f.tsmiNetzwerkFunktionToolStripMenuItem.PerformClick");
-                    Assert.Equal(P.Befehl("get f.tsmiNetzwerkFunktionToolStripMenuItem.Checked"), P.Befehl("get f.priv_b_NetzerkFunktionalität"));
                     P.Befehl("ruf f.tsmiZyklusZeitÜberschrittenMeldungToolStripMenuItem.PerformClick");
-                    Assert.Equal(P.Befehl("get f.tsmiZyklusZeitÜberschrittenMeldungToolStripMenuItem.Checked"), P.Befehl("get f.priv_b_ZyklusZeitMeldungenAnzeigen"));
+                    Assert.Equal("False", P.Befehl("get f.priv_b_ZyklusZeitMeldungenAnzeigen"));
+                    P.Befehl("los f.Close");
+                    PasswortEingeben(P, Name, "geheim");
+                    Assert.True(P.Geschlossen(30));
+                }
+                // Closing stored the settings for the next start.
+                using (Programm P = new Programm())
+                {
+                    Assert.Equal("False", P.Befehl("get f.tsmi_AutomatischeModulsuche.Checked"));
+                    Assert.Equal("True", P.Befehl("get f.priv_b_NetzerkFunktionalität"));
+                    Assert.Equal("False", P.Befehl("get f.tsmiZyklusZeitÜberschrittenMeldungToolStripMenuItem.Checked"));
                 }
             }
             finally
             {
                 Programm.RegistryWertSetzen(Schlüssel, "SpezialFunktionenAktivieren", "False");
+                Db.BenutzerLöschen(Name);
             }
         }
 
