@@ -384,9 +384,9 @@ namespace netLog
                     return;
                 }
 
-                // This holds when exactly one or all three of the access flags are true. It is
-                // false when none or exactly two are set, and then nothing happens at all.
-                if ((bDatenbankIsFullAccess == bDatenbankIsNothing) == bDatenbankIsMachineAccess)
+                // This holds when at least one of the access flags is true. It is false when none
+                // is set, and then nothing happens at all.
+                if (bDatenbankIsFullAccess || bDatenbankIsNothing || bDatenbankIsMachineAccess)
                 {
                     var oDatenbankVerbindungHerstellen = new f_DatenbankVerbindungHerstellen();
 

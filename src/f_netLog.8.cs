@@ -290,7 +290,7 @@ namespace netLog
                         }
                         return false;
                     }
-                    if ((_b_KonfigurationsUserPasswortAkzeptiert == _b_NetzwerkUserPasswortAkzeptiert) == _b_ServiceUserPasswortAkzeptiert)
+                    if (_b_KonfigurationsUserPasswortAkzeptiert || _b_NetzwerkUserPasswortAkzeptiert || _b_ServiceUserPasswortAkzeptiert)
                     {
                         return AufzeichnungÄndern(false, true, false, true);
                     }

@@ -68,7 +68,8 @@ namespace netLog.Tests
         {
             string Name = "wechsel_" + DateTime.UtcNow.Ticks;
             iDatenbankVerbindung Db = Programm.Datenbank();
-            Db.BenutzerSpeichern(Name, "geheim", true, true, true);
+            // Two of the three rights are enough.
+            Db.BenutzerSpeichern(Name, "geheim", true, false, true);
             try
             {
                 using (Programm P = new Programm())
@@ -149,7 +150,8 @@ namespace netLog.Tests
             string Name = "ende_" + DateTime.UtcNow.Ticks;
             string Schlüssel = null;
             iDatenbankVerbindung Db = Programm.Datenbank();
-            Db.BenutzerSpeichern(Name, "geheim", true, true, true);
+            // Two of the three rights are enough to close.
+            Db.BenutzerSpeichern(Name, "geheim", true, true, false);
             try
             {
                 using (Programm P = new Programm())
