@@ -457,7 +457,7 @@ namespace netLog
 		                    if (ZyklusZeitGeändert == true)
 		                    {
 		                        Int64 Event;
-		                        if (LokalerKanal.VerwendeKanalInAufzeichnung.Value)
+		                        if (LokalerKanal.VerwendeKanalInAufzeichnung == true)
 		                        {
 		                            Event = (Int64) EventLog.KonfigurationEinesKanalsWurdeGeändert;
 		                            if (priv_b_AufzeichnungStarten == true)
@@ -561,7 +561,7 @@ namespace netLog
                             {
                                 if (LetzteKonfigurationAusDB != null && LetzteKonfigurationAusDB != "")
                                 {
-                                    if(LetzteKonfigurationAusDB.Length == AusgängeStr.Length)
+                                    if(LetzteKonfigurationAusDB == AusgängeStr)
                                         SollderDatensatzangelegtwerden = false;
                                 }
                             }

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using DatenbankVerbindungShared;
 using Xunit;
@@ -135,6 +136,10 @@ namespace netLog.Tests
                 Assert.Equal("30", P.Warten("get " + Ausgang + ".Grenzwert", A => A == "30"));
                 P.Warten("get " + Kanal1 + ".SerienNummer", A => A == "1001");
                 Aufzeichnen("Ausgang 0 Wert=0");
+                // A client's configuration is stored when it differs from the stored one, even at the same length.
+                Programm.Datenbank().SchaltModulKonfigurationSpeichern("", "", Programm.MAC, 2001m, DateTime.UtcNow, Xml.Replace(">30<", ">40<"));
+                AnzeigeClient("ComputerAnzeigeAnfordern SchaltModulKonfigurationÄndern");
+                Assert.Contains(">30<", (string)DatenbankVerbindungTests.Sql("SELECT xml FROM schaltmodulkonfigurationen WHERE mac = @p ORDER BY zeitpunkt DESC LIMIT 1", Programm.MAC));
             }
             finally
             {
@@ -221,8 +226,9 @@ namespace netLog.Tests
             Assert.Contains(": Info", P.Befehl("get f.richTextBox1.Text"));
         }
 
-        [Fact]
-        public void Job18_AnzeigeClientWirdBedient()
+        /// <summary>Runs the display-client stand-in with the given commands as a user with all
+        /// three rights and returns what it printed.</summary>
+        private static string AnzeigeClient(string in_str_Befehle)
         {
             string Name = "client_" + DateTime.UtcNow.Ticks;
             iDatenbankVerbindung Db = Programm.Datenbank();
@@ -230,20 +236,45 @@ namespace netLog.Tests
             try
             {
                 System.Diagnostics.ProcessStartInfo Start = new System.Diagnostics.ProcessStartInfo("mono",
-                    "AnzeigeClient.exe 127.0.0.1 50661 " + Name + " geheim AlleSchnittstellenAnfordern KanalAnzeigeAnfordern")
+                    "AnzeigeClient.exe 127.0.0.1 50661 " + Name + " geheim " + in_str_Befehle)
                 { WorkingDirectory = Programm.Bin, UseShellExecute = false, RedirectStandardOutput = true };
                 System.Diagnostics.Process Client = System.Diagnostics.Process.Start(Start);
                 string Ausgabe = Client.StandardOutput.ReadToEnd();
                 Client.WaitForExit();
-                Assert.Contains("IdentifizierungAnfordern", Ausgabe);
-                Assert.Contains("BenutzerAuthentifizieren", Ausgabe);
-                Assert.Contains("SchnittstelleGefunden", Ausgabe);
-                Assert.Contains("KanalKonfiguration ", Ausgabe);
+                return Ausgabe;
             }
             finally
             {
                 Db.BenutzerLöschen(Name);
             }
+        }
+
+        [Fact]
+        public void Job18_AnzeigeClientWirdBedient()
+        {
+            string Ausgabe = AnzeigeClient("AlleSchnittstellenAnfordern KanalAnzeigeAnfordern");
+            Assert.Contains("IdentifizierungAnfordern", Ausgabe);
+            Assert.Contains("BenutzerAuthentifizieren", Ausgabe);
+            Assert.Contains("SchnittstelleGefunden", Ausgabe);
+            Assert.Contains("KanalKonfiguration ", Ausgabe);
+            // A new cycle time for a channel that is not set for recording is logged and confirmed
+            // (the client sends the channel it received last, so this holds for all four for a while).
+            P.Warten("get f.priv_ComputerListe[0].Schnittstellen[0].Module[0].Kanäle.Count", A => A == "4");
+            string[] Kanäle = Enumerable.Range(0, 4).Select(i => "f.priv_ComputerListe[0].Schnittstellen[0].Module[0].Kanäle[" + i + "]").ToArray();
+            string[] Aufzeichnung = Kanäle.Select(K => P.Befehl("get " + K + ".VerwendeKanalInAufzeichnung")).ToArray();
+            string[] Zeiten = Kanäle.Select(K => P.Befehl("get " + K + ".ZyklusZeit")).ToArray();
+            try
+            {
+                foreach (string K in Kanäle)
+                    P.Befehl("set " + K + ".VerwendeKanalInAufzeichnung -");
+                Ausgabe = AnzeigeClient("ComputerAnzeigeAnfordern KanalKonfigurationÄndern:ZyklusZeit=" + new[] { "00:00:07", "00:00:08", "00:00:09", "00:00:10", "00:00:11" }.First(Z => !Zeiten.Contains(Z)));
+            }
+            finally
+            {
+                for (int i = 0; i < Kanäle.Length; i++)
+                    P.Befehl("set " + Kanäle[i] + ".VerwendeKanalInAufzeichnung " + (Aufzeichnung[i] == "" ? "-" : Aufzeichnung[i]));
+            }
+            Assert.Contains("KanalÄnderungEintreffend", Ausgabe);
         }
 
         [Fact]
