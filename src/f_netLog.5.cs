@@ -158,6 +158,8 @@ namespace netLog
                                     while (Kommunikation.StatusAnfordern() != Schnittstelle.Status.Offline)
                                     {
                                         Thread.Sleep(0);
+                                        if (Kommunikation.StatusAnfordern() == Schnittstelle.Status.KonnteNichtÖffnen)
+                                            break;
                                     }
 
                                     uc_BaumStruktur1.AlleModuleLöschen(MACAdresse, in_Schnittstelle.SchnittstellenName);
@@ -203,6 +205,8 @@ namespace netLog
                                 while (neuerPlugin.StatusAnfordern() != Schnittstelle.Status.Verbunden)
                                 {
                                     Thread.Sleep(0);
+                                    if (neuerPlugin.StatusAnfordern() == Schnittstelle.Status.KonnteNichtÖffnen)
+                                        break;
                                 }
                             }
                             catch (Exception Ex)
