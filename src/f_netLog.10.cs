@@ -362,6 +362,7 @@ namespace netLog
 										_Plugin.evh_SchaltModulGefunden += _Plugin_evh_SchaltModulGefunden;
 										_Plugin.evh_ModulSucheBeendet += _Plugin_evh_ModulSucheBeendet;
 										_Plugin.evh_SchnittstelleGefunden += _Plugin_evh_SchnittstelleGefunden;
+										_Plugin.evh_AufzeichnungsThreadBeendet += _Plugin_evh_AufzeichnungsThreadBeendet;
 										_Plugin.Sprache(Sprache);
 										KommunikationsPlugins.Add(_Plugin);
 										priv_ComputerListe[ComputerZähler].Schnittstellen[SchnittstellenZähler].PluginType = _Plugin.GetType();
