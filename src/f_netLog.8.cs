@@ -522,6 +522,7 @@ namespace netLog
             {
                 if (privstMessTimer != null)
                 {
+                    privstMessTimer.Elapsed -= new System.Timers.ElapsedEventHandler(privstMessTimer_Elapsed);
                     privstMessTimer.Elapsed += new System.Timers.ElapsedEventHandler(privstMessTimer_Elapsed);
                 }
             }
@@ -681,6 +682,7 @@ namespace netLog
             {
                 if (privstMessTimer != null)
                 {
+                    privstMessTimer.Elapsed -= new System.Timers.ElapsedEventHandler(privstMessTimer_Elapsed);
                     privstMessTimer.Elapsed += new System.Timers.ElapsedEventHandler(privstMessTimer_Elapsed);
                     Int64 _ZeitintervallUntil = 5000;
                     if (this.priv_b_AufzeichnungStarten == false)
