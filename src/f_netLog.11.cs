@@ -424,9 +424,8 @@ namespace netLog
                                                 oDatenbankVerbindungHerstellen.IPAdresse,
                                                 oDatenbankVerbindungHerstellen.PortNummer) == DatenBankStatus.Success)
                                             {
-                                                // This status update also runs on a thread-pool
-                                                // thread through BeginInvoke, not on the UI thread,
-                                                // even though it changes tssl_StatusText.
+                                                // The status update is handed to the UI thread,
+                                                // because it changes tssl_StatusText.
                                                 var oMet = new MethodInvoker(delegate
                                                 {
                                                     tssl_StatusText.Text = string.Format("{0} {1}",
@@ -435,7 +434,7 @@ namespace netLog
                                                     if (tssl_StatusText.Visible == false)
                                                         tssl_StatusText.Visible = true;
                                                 });
-                                                oMet.BeginInvoke(null, null);
+                                                BeginInvoke(oMet);
 
                                                 // The new address and port are stored only after the
                                                 // connection reports Success. A failed attempt keeps
