@@ -106,7 +106,7 @@ namespace netLog
             //eingehende Adresse separieren
             var endPointString = e.EndPoint;
             var endPointStringlength = endPointString.ToString().Length;
-            var lastsetpos = endPointString.ToString().IndexOf(":");
+            var lastsetpos = endPointString.ToString().LastIndexOf(":");
             var endpointdresse = endPointString.ToString().Remove(lastsetpos, endPointStringlength - lastsetpos);
             var iPAdress = IPAddress.Parse(endpointdresse);
 
