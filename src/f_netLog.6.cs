@@ -477,10 +477,8 @@ namespace netLog
 
                         // an das Frontend senden
                         NetzwerkObjekt NO = new NetzwerkObjekt(new Authentifizierung("ServiceUser", "<service-password>"),
-                            NetzwerkKommandos.Kanaldaten, Kanal);
+                            NetzwerkKommandos.Kanaldaten, BasisSchaltModul);
 
-                        // Kanal is always null on this path, so the serialized channel data
-                        // carries no channel object.
                         Byte[] ByteArray = Serialisierung.ByteArray.AusObjektErzeugen(NO);
                         NetzwerkPlugins[0].ByteArrayÜberNetzwerkSenden(ByteArray);
                       break;
