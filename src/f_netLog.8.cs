@@ -115,9 +115,8 @@ namespace netLog
             _s_ProgrammCode.AppendLine("\t}");
             _s_ProgrammCode.AppendLine("}");
             out_str_ProgrammCode = _s_ProgrammCode.ToString();
-            StreamWriter file = new System.IO.StreamWriter("VirtuellerKanal.cs");
-            file.Write(_s_ProgrammCode.ToString());
-            file.Close();
+            using (StreamWriter file = new System.IO.StreamWriter(Path.Combine(Path.GetTempPath(), "VirtuellerKanal.cs")))
+                file.Write(_s_ProgrammCode.ToString());
             // compile the code        
             CompilerResults _CompilerResults = _CodeDomProvider.CompileAssemblyFromSource(_CompilerParameters, _s_ProgrammCode.ToString());
 
