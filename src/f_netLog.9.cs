@@ -693,11 +693,9 @@ namespace netLog
                                                 while (richTextBox1.Lines.Length > 200)
                                                 {
                                                     _i++;
-                                                    // The result of Replace is discarded, so the text is
-                                                    // never shortened here; the loop ends only through
-                                                    // the Clear below, once the counter passes 10 while
-                                                    // more than 200 lines remain.
-                                                    richTextBox1.Text.Replace(string.Format("{0}{1}", richTextBox1.Lines[49].Length, Environment.NewLine), "");
+                                                    // Removes the oldest line; the Clear below ends the
+                                                    // loop once the counter passes 10.
+                                                    richTextBox1.Text = richTextBox1.Text.Substring(0, richTextBox1.Text.LastIndexOf('\n'));
                                                     if (_i > 10)
                                                     {
                                                         richTextBox1.Clear();
