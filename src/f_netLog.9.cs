@@ -576,6 +576,7 @@ namespace netLog
             // Uses the first database plugin; this throws if the list is empty.
             _Form1.DatenbankVerbindung = DatenbankPlugins[0];
             _Form1.ShowDialog();
+            _Form1.Dispose();
         }
 
         private void SystemFreigeben(KanalBeschreibung.KanalBeschreibung.Schnittstelle in_Schnittstelle)
