@@ -499,6 +499,7 @@ namespace netLog
           Delegate d = Delegate.CreateDelegate(t, this, m.Name);
           MethodInfo add = ev.GetAddMethod();
           object[] parms = { d };
+          ev.GetRemoveMethod().Invoke(priv_o_VirtuelleKanalBerechnung, parms);
           add.Invoke(priv_o_VirtuelleKanalBerechnung, parms);                    
         }
       }
