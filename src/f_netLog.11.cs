@@ -115,10 +115,9 @@ namespace netLog
             {
                 FehlerBerichtErstattung.FehlerBerichtErstattung.Erzeugen(null,
                     GetType(), MethodInfo.GetCurrentMethod(), Ex);
+                return;
             }
 
-            // This success entry is written even when the catch above has logged an exception and
-            // the thread did not start.
             FehlerBerichtErstattung.FehlerBerichtErstattung.Erzeugen(
                 string.Format("Kanal Überwachungs Thread gestartet"), GetType(), MethodInfo.GetCurrentMethod(),
 
