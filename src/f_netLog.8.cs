@@ -393,7 +393,7 @@ namespace netLog
                                                     }
                                                 }
                                             }
-                                            if (_Kanal.VerwendeKanalInAufzeichnung != null)
+                                            if (_Kanal.VerwendeKanalInAufzeichnung != null && _Kanal.SerienNummer != null)
                                             {
                                                 if (_Kanal.VerwendeKanalInAufzeichnung.Value == true)
                                                 {
