@@ -396,13 +396,11 @@ namespace netLog
                       if (Kanal.VerwendeKanalInAufzeichnung.GetValueOrDefault() &&
                          Kanal.VerwendeKanalInAufzeichnung != null)
                         {
-                        // The state is written with the raw event time, not the corrected time
-                        // used for the measured values.
                         Datenbank_NeuenZustandSchreiben(Kanal.SerienNummer.Value,
                                             Kanal.KanalNummer,
                                             e.FehlerCode,
                                             e.StatusCode,
-                                            e.Zeitpunkt);
+                                            Zeitpunkt);
 
                         SchaltKanäleUpdaten(Kanal);
                         }
