@@ -264,8 +264,9 @@ namespace netLog
                                         {
                                             for (short ind = 0; ind < this.priv_ComputerListe[anz].Schnittstellen.Count; ind++)
                                             {
-                                                if (this.priv_ComputerListe[anz].Schnittstellen[ind].KanalSuchen(kanal.SerienNummer.Value, kanal.KanalNummer) == null) continue;
-                                                kanal = this.priv_ComputerListe[anz].Schnittstellen[ind].KanalSuchen(kanal.SerienNummer.Value, kanal.KanalNummer);
+                                                KanalBeschreibung.KanalBeschreibung.Kanal gefunden = this.priv_ComputerListe[anz].Schnittstellen[ind].KanalSuchen(kanal.SerienNummer.Value, kanal.KanalNummer);
+                                                if (gefunden == null) continue;
+                                                kanal = gefunden;
 
                                                 NetzwerkVerbindungShared.NetzwerkObjekt objekt = new NetzwerkVerbindungShared.NetzwerkObjekt(new NetzwerkVerbindungShared.Authentifizierung(this.Name, this.DatenbankPlugins[0].DatenbankVerbindungsName()), NetzwerkVerbindungShared.NetzwerkKommandos.KanalKonfigurationÄnderungenBestätigt, kanal);
 
