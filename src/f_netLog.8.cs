@@ -541,7 +541,7 @@ namespace netLog
         }
         private void b_TimeServerAbfragen_Click(object sender, EventArgs e)
         {
-            string _str_AdresseDesZeitServers = (Microsoft.Win32.Registry.GetValue(priv_str_RegistryKey, "ZeitServer", "nist1-ny.ustiming.org") ?? "nist1-ny.ustiming.org").ToString();
+            string _str_AdresseDesZeitServers = (Microsoft.Win32.Registry.GetValue(priv_str_RegistryKey, "ZeitServer", null) ?? "nist1-ny.ustiming.org").ToString();
             
             this.Initialisierung_ZeitServerVerbindungHerstellen(_str_AdresseDesZeitServers,500);
 

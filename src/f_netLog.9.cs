@@ -379,7 +379,7 @@ namespace netLog
                                     {
                                         // If the registry key or value is missing, the given
                                         // default server name is used.
-                                        string _str_AdresseDesZeitServers = (Microsoft.Win32.Registry.GetValue(priv_str_RegistryKey, "ZeitServer", "nist1-ny.ustiming.org") ?? "nist1-ny.ustiming.org").ToString();
+                                        string _str_AdresseDesZeitServers = (Microsoft.Win32.Registry.GetValue(priv_str_RegistryKey, "ZeitServer", null) ?? "nist1-ny.ustiming.org").ToString();
 
                                         // 3600000 ms is one hour, passed as the interval for the
                                         // time server connection.
