@@ -20,10 +20,10 @@ if ! pgrep -f 'chronyd -x' >/dev/null; then
 fi
 
 # Registry value ZeitServer under the program's key, built from the constants in
-# src/f_netLog.2.cs (Mono keeps HKEY_LOCAL_MACHINE under /etc/mono/registry/LocalMachine).
-hersteller=$(sed -n 's/.*priv_str_Hersteller = "\([^"]*\)";.*/\1/p' src/f_netLog.2.cs)
-guid=$(sed -n 's/.*priv_str_GUID = "\([^"]*\)";.*/\1/p' src/f_netLog.2.cs)
-format=$(sed -n 's/.*priv_str_RegistryKey = string.Format(@"HKEY_LOCAL_MACHINE\\\(.*\)", priv_str_Hersteller.*/\1/p' src/f_netLog.2.cs)
+# src/f_netLog.Konstruktor.cs (Mono keeps HKEY_LOCAL_MACHINE under /etc/mono/registry/LocalMachine).
+hersteller=$(sed -n 's/.*priv_str_Hersteller = "\([^"]*\)";.*/\1/p' src/f_netLog.Konstruktor.cs)
+guid=$(sed -n 's/.*priv_str_GUID = "\([^"]*\)";.*/\1/p' src/f_netLog.Konstruktor.cs)
+format=$(sed -n 's/.*priv_str_RegistryKey = string.Format(@"HKEY_LOCAL_MACHINE\\\(.*\)", priv_str_Hersteller.*/\1/p' src/f_netLog.Konstruktor.cs)
 schluessel=${format//'{0}'/$hersteller}
 schluessel=${schluessel//'{{{1}}}'/"{$guid}"}
 ordner="/etc/mono/registry/LocalMachine/$(echo "${schluessel//\\//}" | tr '[:upper:]' '[:lower:]')"

@@ -16,7 +16,7 @@ namespace uiModulBaumStruktur
     /// </summary>
     public class uc_BaumStruktur : UserControl
     {
-        /// <summary>Besteht, weil f_netLog.5.cs einen Alias auf diesen Typ setzt.</summary>
+        /// <summary>Besteht, weil f_netLog.NetzwerkKonfiguration.cs einen Alias auf diesen Typ setzt.</summary>
         public enum ProgrammStatusAnzeige
         {
         }
