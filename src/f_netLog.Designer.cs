@@ -551,7 +551,7 @@ namespace netLog
             this.Name = "f_netLog";
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
             this.Text = "Datensammler";
-            this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.Form1_FormClosing);
+            this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.f_netLog_FormClosing);
             this.KeyDown += new System.Windows.Forms.KeyEventHandler(this.priv_KeyDown);
             this.tableLayoutPanel1.ResumeLayout(false);
             this.panel1.ResumeLayout(false);

@@ -495,7 +495,7 @@ namespace netLog
 
           EventInfo ev = this.priv_t_VirtuelleKanalBerechnung.GetEvent("evh_MesswertGeändert");
           Type t = ev.EventHandlerType;
-          MethodInfo m = this.GetType().GetMethod("Form1_evh_MesswertGeändert");
+          MethodInfo m = this.GetType().GetMethod("f_netLog_evh_MesswertGeändert");
           Delegate d = Delegate.CreateDelegate(t, this, m.Name);
           MethodInfo add = ev.GetAddMethod();
           object[] parms = { d };
@@ -509,7 +509,7 @@ namespace netLog
       }
     }
 
-    public void Form1_evh_MesswertGeändert(object sender, EventArgs e)
+    public void f_netLog_evh_MesswertGeändert(object sender, EventArgs e)
     {
     }
         

@@ -182,7 +182,7 @@ namespace netLog
 
                 AppDomain.CurrentDomain.AssemblyLoad += new AssemblyLoadEventHandler(CurrentDomain_AssemblyLoad);
 
-                priv_evh_InitializingFinished += new EventHandler(f_EASYControlAnzeigeClient_priv_evh_InitializingFinished);
+                priv_evh_InitializingFinished += new EventHandler(f_netLog_priv_evh_InitializingFinished);
 
                 priv_b_DatenbankVerbindungHergestellt = false;
 
@@ -414,7 +414,7 @@ namespace netLog
 
                 SystemEvents.SessionEnding += new SessionEndingEventHandler(SystemEvents_SessionEnding);
 
-                evh_FormErfolgreichAufgebaut += new EventHandler(Form1_evh_FormErfolgreichAufgebaut);
+                evh_FormErfolgreichAufgebaut += new EventHandler(f_netLog_evh_FormErfolgreichAufgebaut);
 
                 // The handler runs asynchronously on a thread-pool thread, so the constructor
                 // returns before loading finishes. The handler therefore marshals every UI access
@@ -480,7 +480,7 @@ namespace netLog
             }
         }
 
-        private void f_EASYControlAnzeigeClient_priv_evh_InitializingFinished(object sender, EventArgs e)
+        private void f_netLog_priv_evh_InitializingFinished(object sender, EventArgs e)
         {
         }
 
@@ -489,7 +489,7 @@ namespace netLog
         /// </summary>
         /// <param name="sender">Das Objekt, von dem dieser EventHandler aufgerufen wurde.</param>
         /// <param name="e">Argumente, die zusätzlich übergeben wurden.</param>
-        void Form1_evh_FormErfolgreichAufgebaut(object sender, EventArgs e)
+        void f_netLog_evh_FormErfolgreichAufgebaut(object sender, EventArgs e)
         {
             try
             {
@@ -525,7 +525,7 @@ namespace netLog
                     // The splash screen is unsubscribed and closed only after startup has been
                     // queued. From then on, later assembly loads are no longer reported to the
                     // splash screen or logged.
-                    priv_evh_InitializingFinished -= new EventHandler(f_EASYControlAnzeigeClient_priv_evh_InitializingFinished);
+                    priv_evh_InitializingFinished -= new EventHandler(f_netLog_priv_evh_InitializingFinished);
                     AppDomain.CurrentDomain.AssemblyLoad -= new AssemblyLoadEventHandler(CurrentDomain_AssemblyLoad);
 
                     string[] _str_GeladeneAssemblies = priv_SplashScreen.GeladeneAssemblies;

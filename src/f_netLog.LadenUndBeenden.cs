@@ -97,7 +97,7 @@ namespace netLog
                     // shows the progress.
                     MethodInvoker invoker = delegate
                     {
-                        HM_HelpQuestionMark_Click();
+                        TitelMitVersionSetzen();
                         Hide();
                     };
                     if (this.InvokeRequired)
@@ -454,7 +454,7 @@ namespace netLog
             }
         }
 
-        private void Form1_FormClosing(object sender, FormClosingEventArgs e)
+        private void f_netLog_FormClosing(object sender, FormClosingEventArgs e)
         {
             try
             {
@@ -635,7 +635,7 @@ namespace netLog
 
         #region Strg + Alt + F(x)
 
-        private void HM_HelpQuestionMark_Click()
+        private void TitelMitVersionSetzen()
         {
             try
             {

@@ -438,7 +438,7 @@ namespace netLog
                             {
                                 if (fehlenderZugriffsSchutz)
                                 {
-                                    Netzwerk_ComputerlAnzeigeAnfordern(e.EntfernteIPAdresse, e.NetzwerkDatenObjekt.Authentifizierung);
+                                    Netzwerk_ComputerAnzeigeAnfordern(e.EntfernteIPAdresse, e.NetzwerkDatenObjekt.Authentifizierung);
                                 }
                                 else Netzwerk_FehlendeRechte(e.NetzwerkDatenObjekt.Authentifizierung, authentifiziert, fehlenderZugriffsSchutz, paramTreeSystemFreigabe, e.EntfernteIPAdresse);
                             }

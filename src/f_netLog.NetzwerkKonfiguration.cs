@@ -598,7 +598,7 @@ namespace netLog
             AufzeichnungStoppen();
 		}
 
-        private void Netzwerk_ComputerlAnzeigeAnfordern(IPAddress in_EntfernteIPAdresse, Authentifizierung in_Authentifizierung)
+        private void Netzwerk_ComputerAnzeigeAnfordern(IPAddress in_EntfernteIPAdresse, Authentifizierung in_Authentifizierung)
         {
             for (Int16 i = 0; i < priv_ComputerListe.Count; i++)
             {

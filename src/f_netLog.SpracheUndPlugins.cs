@@ -575,15 +575,15 @@ namespace netLog
 
 		private void tsmi_AutomatischKenndatenLesen_CheckedChanged(object sender, EventArgs e)
 		{
-			AutomatikfunkPrüfen();
+			AutomatikfunktionenPrüfen();
 		}
 
 		private void tsmi_AutomatischeModulsuche_CheckedChanged(object sender, EventArgs e)
 		{
-			AutomatikfunkPrüfen();
+			AutomatikfunktionenPrüfen();
 		}
 
-		private void AutomatikfunkPrüfen()
+		private void AutomatikfunktionenPrüfen()
 		{
 			priv_b_AutomatischerParameterCheck = tsmi_AutomatischKenndatenLesen.Checked;
 			priv_b_AutomatischeModulsucheAktiviert = tsmi_AutomatischeModulsuche.Checked;
