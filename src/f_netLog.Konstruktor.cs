@@ -15,7 +15,7 @@ namespace netLog
     public partial class f_netLog : Form
     {
         #region Private Attributes
-        private bool priv_b_NetzerkFunktionalität = true;
+        private bool priv_b_NetzwerkFunktionalität = true;
         private bool priv_b_ZyklusZeitMeldungenAnzeigen = true;
         private bool priv_b_AutomatischeModulsucheAktiviert = true;
         private bool priv_b_AutomatischerParameterCheck = true;
@@ -251,7 +251,7 @@ namespace netLog
                     // field, overwriting the default set above.
                     bool.TryParse(Convert.ToString(Microsoft.Win32.Registry.GetValue(priv_str_RegistryKey, "AutomatischeModulsucheAktiv", false)), out priv_b_AutomatischeModulsucheAktiviert);
                     bool.TryParse(Convert.ToString(Microsoft.Win32.Registry.GetValue(priv_str_RegistryKey, "AutomatischerParameterCheck", false)), out priv_b_AutomatischerParameterCheck);
-                    bool.TryParse(Convert.ToString(Microsoft.Win32.Registry.GetValue(priv_str_RegistryKey, "NetzwerkFunktion", false)), out priv_b_NetzerkFunktionalität);
+                    bool.TryParse(Convert.ToString(Microsoft.Win32.Registry.GetValue(priv_str_RegistryKey, "NetzwerkFunktion", false)), out priv_b_NetzwerkFunktionalität);
                     bool.TryParse(Convert.ToString(Microsoft.Win32.Registry.GetValue(priv_str_RegistryKey, "ZyklusZeitMeldungen", false)), out priv_b_ZyklusZeitMeldungenAnzeigen);
                 }
                 else
@@ -266,7 +266,7 @@ namespace netLog
                 this.tsmi_AutomatischeModulsuche.Checked = priv_b_AutomatischeModulsucheAktiviert;
                 this.tsmi_AutomatischKenndatenLesen.Checked = priv_b_AutomatischerParameterCheck;
                 this.tsmiZyklusZeitÜberschrittenMeldungToolStripMenuItem.Checked = priv_b_ZyklusZeitMeldungenAnzeigen;
-                this.tsmiNetzwerkFunktionToolStripMenuItem.Checked = priv_b_NetzerkFunktionalität;
+                this.tsmiNetzwerkFunktionToolStripMenuItem.Checked = priv_b_NetzwerkFunktionalität;
 
                 UpdateUI();
 

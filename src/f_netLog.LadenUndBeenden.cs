@@ -537,7 +537,7 @@ namespace netLog
                     {
                         Microsoft.Win32.Registry.SetValue(priv_str_RegistryKey, "AutomatischeModulsucheAktiv", priv_b_AutomatischeModulsucheAktiviert.ToString().ToLower());
                         Microsoft.Win32.Registry.SetValue(priv_str_RegistryKey, "AutomatischerParameterCheck", priv_b_AutomatischerParameterCheck.ToString().ToLower());
-                        Microsoft.Win32.Registry.SetValue(priv_str_RegistryKey, "NetzwerkFunktion", priv_b_NetzerkFunktionalität.ToString().ToLower());
+                        Microsoft.Win32.Registry.SetValue(priv_str_RegistryKey, "NetzwerkFunktion", priv_b_NetzwerkFunktionalität.ToString().ToLower());
                         Microsoft.Win32.Registry.SetValue(priv_str_RegistryKey, "ZyklusZeitMeldungen", priv_b_ZyklusZeitMeldungenAnzeigen.ToString().ToLower());
                     }
                     #endregion

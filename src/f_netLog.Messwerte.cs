@@ -36,7 +36,7 @@ namespace netLog
 
       try
         {
-        if (priv_b_NetzerkFunktionalität)
+        if (priv_b_NetzwerkFunktionalität)
           {
           if (SchaltAusgabeAktualisierenStarten == null)
             {

@@ -601,7 +601,7 @@ namespace netLog
 
 		private void tsmiNetzwerkFunktionToolStripMenuItem_CheckedChanged(object sender, EventArgs e)
 		{
-			priv_b_NetzerkFunktionalität = tsmiNetzwerkFunktionToolStripMenuItem.Checked;
+			priv_b_NetzwerkFunktionalität = tsmiNetzwerkFunktionToolStripMenuItem.Checked;
 		}
 
 		private void tsmiZyklusZeitÜberschrittenMeldungToolStripMenuItem_CheckedChanged(object sender, EventArgs e)

@@ -133,7 +133,7 @@ namespace netLog.Tests
                 using (Programm P = new Programm())
                 {
                     Assert.Equal("False", P.Befehl("get f.tsmi_AutomatischeModulsuche.Checked"));
-                    Assert.Equal("True", P.Befehl("get f.priv_b_NetzerkFunktionalität"));
+                    Assert.Equal("True", P.Befehl("get f.priv_b_NetzwerkFunktionalität"));
                     Assert.Equal("False", P.Befehl("get f.tsmiZyklusZeitÜberschrittenMeldungToolStripMenuItem.Checked"));
                 }
             }
