@@ -237,15 +237,15 @@ namespace netLog
                 priv_b_AutomatischeModulsucheAktiviert = true;
                 priv_b_AutomatischerParameterCheck = true;
 
-                bool _b_Hilfsobjekt = false;
+                bool _b_SpezialFunktionenAktivieren = false;
                 // A missing or unparsable value leaves the flag false. That hides the
                 // special-function menu items and uses the fixed defaults below.
-                bool.TryParse(Convert.ToString(Microsoft.Win32.Registry.GetValue(priv_str_RegistryKey, "SpezialFunktionenAktivieren", false)), out _b_Hilfsobjekt);
-                tsmiSpezialFunktionenToolStripMenuItem.Visible = _b_Hilfsobjekt;
-                tsmi_AutomatischKenndatenLesen.Visible = _b_Hilfsobjekt;
-                tsmi_AutomatischeModulsuche.Visible = _b_Hilfsobjekt;
+                bool.TryParse(Convert.ToString(Microsoft.Win32.Registry.GetValue(priv_str_RegistryKey, "SpezialFunktionenAktivieren", false)), out _b_SpezialFunktionenAktivieren);
+                tsmiSpezialFunktionenToolStripMenuItem.Visible = _b_SpezialFunktionenAktivieren;
+                tsmi_AutomatischKenndatenLesen.Visible = _b_SpezialFunktionenAktivieren;
+                tsmi_AutomatischeModulsuche.Visible = _b_SpezialFunktionenAktivieren;
 
-                if (_b_Hilfsobjekt)
+                if (_b_SpezialFunktionenAktivieren)
                 {
                     // A registry value that fails to parse makes TryParse write false into the
                     // field, overwriting the default set above.
@@ -528,14 +528,6 @@ namespace netLog
                     priv_evh_InitializingFinished -= new EventHandler(f_netLog_priv_evh_InitializingFinished);
                     AppDomain.CurrentDomain.AssemblyLoad -= new AssemblyLoadEventHandler(CurrentDomain_AssemblyLoad);
 
-                    string[] _str_GeladeneAssemblies = priv_SplashScreen.GeladeneAssemblies;
-
-                    string dummy = "";
-                    foreach (string _str_Assembly in _str_GeladeneAssemblies)
-                    {
-                        dummy += _str_Assembly + Environment.NewLine;
-                    }
-
                     priv_SplashScreen.Hide();
                     priv_SplashScreen.Close();
                     priv_SplashScreen.Dispose();
@@ -687,7 +679,7 @@ namespace netLog
                 {
                     FehlerBerichtErstattung.FehlerBerichtErstattung.Erzeugen(null, this.GetType(), MethodBase.GetCurrentMethod(), e);
                 }
-                return new TimeSpan(0);
+                return TimeSpan.Zero;
             }
         }
 
@@ -721,11 +713,7 @@ namespace netLog
         /// <param name="in_NichtKorrigierteZeit">Die zu korrigierende Uhrzeit.</param>
         public DateTime AufZeitunterschiedKorrigieren(DateTime in_NichtKorrigierteZeit)
         {
-            DateTime _dt_KorrigierteZeit;
-            _dt_KorrigierteZeit = in_NichtKorrigierteZeit + ZeitUnterschied;
             // The offset is added to the given time, e.g. 10:00:00 + 1.5 s = 10:00:01.5.
-            // ZeitUnterschied is read again here, so the value returned may differ from the one
-            // computed on the line above.
             return in_NichtKorrigierteZeit + ZeitUnterschied;
         }
         /// <summary>
@@ -737,8 +725,7 @@ namespace netLog
         {
             // Only the millisecond part is removed, e.g. 10:00:01.734 becomes 10:00:01.000. The
             // cycle time parameter has no effect on the result.
-            DateTime _Result = in_dt_ZeitPunkt.AddMilliseconds(-1 * in_dt_ZeitPunkt.Millisecond);
-            return _Result;
+            return in_dt_ZeitPunkt.AddMilliseconds(-in_dt_ZeitPunkt.Millisecond);
         }
         /// <summary>
         /// Aktualisiert die angezeigte Uhrzeit.

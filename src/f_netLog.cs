@@ -96,11 +96,10 @@ namespace netLog
         private EventHandler priv_EreignisBehandlung2;
 
         /// <summary>
-        /// Zero ticks gives the same instant as DateTime.MinValue, with Kind Unspecified, so it
-        /// stands for "no server time fetched yet". Compare against that value before computing an
-        /// offset, or the difference spans the whole calendar range.
+        /// DateTime.MinValue stands for "no server time fetched yet". Compare against that value
+        /// before computing an offset, or the difference spans the whole calendar range.
         /// </summary>
-        private DateTime LetzteUniverselleServerZeit = new DateTime(0, 0);  // letzte Abgeholte Netzwerkzeit vom Zeitserver
+        private DateTime LetzteUniverselleServerZeit = DateTime.MinValue;  // letzte Abgeholte Netzwerkzeit vom Zeitserver
 
         private SNTP.Client SNTPClient;
 
