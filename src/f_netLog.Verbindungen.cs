@@ -69,14 +69,14 @@ namespace netLog
         /// <summary>
         ///     baut die Listenverbindung über das erste Netzwerk-Plugin auf
         /// </summary>
-        private void Initialisierung_NetzwerkListenVerbindungAufbauen(int in_i32_PortDerDatenbankVerbindung)
+        private void Initialisierung_NetzwerkListenVerbindungAufbauen(int in_i32_PortDerNetzwerkVerbindung)
         {
             // Only plugin 0 opens the port, and it is indexed without a count check. With no
             // plugins loaded, the exception is reported and no listening connection exists.
             try
             {
                 //Netzwerkverbindung öffnen
-                NetzwerkPlugins[0].VerbindungÖffnen(in_i32_PortDerDatenbankVerbindung);
+                NetzwerkPlugins[0].VerbindungÖffnen(in_i32_PortDerNetzwerkVerbindung);
             }
             catch (Exception e)
             {
@@ -104,11 +104,8 @@ namespace netLog
                                                         e.EndPoint, Lokalisierung.Properties.Resources.Labels_VerbindungHerstellen));
 
             //eingehende Adresse separieren
-            var endPointString = e.EndPoint;
-            var endPointStringlength = endPointString.ToString().Length;
-            var lastsetpos = endPointString.ToString().LastIndexOf(":");
-            var endpointdresse = endPointString.ToString().Remove(lastsetpos, endPointStringlength - lastsetpos);
-            var iPAdress = IPAddress.Parse(endpointdresse);
+            var endPointString = e.EndPoint.ToString();
+            var iPAdresse = IPAddress.Parse(endPointString.Remove(endPointString.LastIndexOf(":")));
 
             //Ereignis im Systemlog speichern
             FehlerBerichtErstattung.FehlerBerichtErstattung.Erzeugen(string.Format("Verbindung zu {0} ({1}) hergestellt",
@@ -116,12 +113,11 @@ namespace netLog
                                                           e.EndPoint), GetType(), MethodInfo.GetCurrentMethod(), EventLogEntryType.SuccessAudit);
 
             // Anmeldeinformationen senden
-            NetzwerkObjekt reNow = new NetzwerkObjekt(new Authentifizierung("Benutzer", "Passwort"), NetzwerkKommandos.IdentifizierungAnfordern, MACAdresse);
+            NetzwerkObjekt identifizierungsAnfrage = new NetzwerkObjekt(new Authentifizierung("Benutzer", "Passwort"), NetzwerkKommandos.IdentifizierungAnfordern, MACAdresse);
 
             // The identification request is serialised and sent through the first plugin only, to
             // the client address with no port, so any other plugins never receive it.
-            var SerializedObjekt = ByteArray.AusObjektErzeugen(reNow);
-            NetzwerkPlugins[0].ByteArrayÜberNetzwerkSenden(SerializedObjekt, iPAdress);
+            NetzwerkPlugins[0].ByteArrayÜberNetzwerkSenden(ByteArray.AusObjektErzeugen(identifizierungsAnfrage), iPAdresse);
         }
 
         /// <summary>
