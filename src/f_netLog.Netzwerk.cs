@@ -20,9 +20,9 @@ namespace netLog
 
             bool b_KanalExistiert = false;
             for (Int16 i16_Computer = 0; i16_Computer < priv_ComputerListe.Count; i16_Computer++)
-                for (Int16 i16_Schnittstelle = 0; i16_Schnittstelle < priv_ComputerListe[i16_Computer].VirtuelleKanäle.Count; i16_Schnittstelle++)
+                for (Int16 i16_Kanal = 0; i16_Kanal < priv_ComputerListe[i16_Computer].VirtuelleKanäle.Count; i16_Kanal++)
                 {
-                    KanalBeschreibung.KanalBeschreibung.VirtuellerKanal virtuellerKanal = priv_ComputerListe[i16_Computer].VirtuelleKanäle[i16_Schnittstelle];
+                    KanalBeschreibung.KanalBeschreibung.VirtuellerKanal virtuellerKanal = priv_ComputerListe[i16_Computer].VirtuelleKanäle[i16_Kanal];
 
                     if (virtuellerKanal.GUID == in_VirtuellerKanal.GUID)
                     {
@@ -42,9 +42,9 @@ namespace netLog
                         priv_ComputerListe[i16_Computer].VirtuellenKanalHinzufügen(in_VirtuellerKanal);
                         uc_BaumStruktur1.VirtuellenKanalHinzufügen(this.MACAdresse, in_VirtuellerKanal);
 
-                        for (Int16 i16_Schnittstelle = 0; i16_Schnittstelle < priv_ComputerListe[i16_Computer].VirtuelleKanäle.Count; i16_Schnittstelle++)
+                        for (Int16 i16_Kanal = 0; i16_Kanal < priv_ComputerListe[i16_Computer].VirtuelleKanäle.Count; i16_Kanal++)
                         {
-                            KanalBeschreibung.KanalBeschreibung.VirtuellerKanal virtuellerKanal = priv_ComputerListe[i16_Computer].VirtuelleKanäle[i16_Schnittstelle];
+                            KanalBeschreibung.KanalBeschreibung.VirtuellerKanal virtuellerKanal = priv_ComputerListe[i16_Computer].VirtuelleKanäle[i16_Kanal];
                             if (virtuellerKanal.GUID == in_VirtuellerKanal.GUID)
                             {
                                 virtuellerKanal.evh_BerechneterWertHatSichGeändert += new EventHandler(_VirtuellerKanal_evh_BerechneterWertHatSichGeändert);
@@ -357,7 +357,7 @@ namespace netLog
                     foreach (Type type in VorhandeneKommunikationsPlugins)
                         try
                         {
-                            plugin = Activator.CreateInstance(type.Name, type.ToString() as string).Unwrap() as KommunikationShared.iKommunikation;
+                            plugin = Activator.CreateInstance(type.Name, type.ToString()).Unwrap() as KommunikationShared.iKommunikation;
                             plugin.evh_SchnittstelleGefunden += new KommunikationShared.SchnittstelleGefundenEventHandler(_Plugin_evh_SchnittstelleGefunden);
                             plugin.VerfügbareSchnittstellenAuflisten();
                         }

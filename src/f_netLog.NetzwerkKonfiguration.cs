@@ -60,9 +60,9 @@ namespace netLog
                 }
 
                 string SchnittstellenName = in_Schnittstelle.SchnittstellenName;
-                Type PlugName = in_Schnittstelle.PluginType;
+                Type PluginTyp = in_Schnittstelle.PluginType;
     
-                if (PlugName != null)
+                if (PluginTyp != null)
                 {
                     Boolean PluginSchonGestartet = false;
                     zaehler = 0;
@@ -72,7 +72,7 @@ namespace netLog
                         {
                             if (Kommunikation.SchnittstellenName == in_Schnittstelle.SchnittstellenName)
                             {
-                                if (Kommunikation.GetType() == PlugName)
+                                if (Kommunikation.GetType() == PluginTyp)
                                 {
                                     PluginSchonGestartet = true;
                                      for (i = 0; i < priv_ComputerListe.Count; i++)
@@ -89,8 +89,6 @@ namespace netLog
                                                          {
                                                              try
                                                              {
-                                                                 string alt = priv_ComputerListe[i].Schnittstellen[z].ErweiterteSchnittstellenKonfiguration;
-                                                                 string neu = in_Schnittstelle.ErweiterteSchnittstellenKonfiguration;
                                                                  if (Kommunikation.StatusAnfordern() != Schnittstelle.Status.Offline)
                                                                  {
                                                                      Kommunikation.VerbindungSchliessen();
@@ -188,9 +186,9 @@ namespace netLog
                         {
                             try
                             {
-                                if (!PlugName.IsClass || PlugName.IsAbstract || !typeof(iKommunikation).IsAssignableFrom(PlugName))
-                                    throw new InvalidCastException(PlugName.ToString());
-                                iKommunikation neuerPlugin = Activator.CreateInstance(PlugName.Name, PlugName.ToString()).Unwrap() as iKommunikation;
+                                if (!PluginTyp.IsClass || PluginTyp.IsAbstract || !typeof(iKommunikation).IsAssignableFrom(PluginTyp))
+                                    throw new InvalidCastException(PluginTyp.ToString());
+                                iKommunikation neuerPlugin = Activator.CreateInstance(PluginTyp.Name, PluginTyp.ToString()).Unwrap() as iKommunikation;
                                 neuerPlugin.SchnittstellenIdentifikation(in_Schnittstelle.SchnittstellenName, MACAdresse);
                                 neuerPlugin.evh_SchnittstellenStatusGeändert += new SchnittstellenStatusGeändertEventHandler(_Plugin_evh_SchnittstellenStatusGeändert);
                                 neuerPlugin.evh_ModulGefunden += new ModulGefundenEventHandler(_Plugin_evh_ModulGefunden);
@@ -238,17 +236,17 @@ namespace netLog
         {
             if (priv_b_AufzeichnungStarten == false)
             {
-                Type PlugName = in_Schnittstelle.PluginType;
+                Type PluginTyp = in_Schnittstelle.PluginType;
 
                 foreach (iKommunikation Kommunikation in KommunikationsPlugins)
                 {
                     try
                     {
-                        if (Kommunikation.GetType() == PlugName && Kommunikation.SchnittstellenName == in_Schnittstelle.SchnittstellenName)
+                        if (Kommunikation.GetType() == PluginTyp && Kommunikation.SchnittstellenName == in_Schnittstelle.SchnittstellenName)
                         {
                             Kommunikation.SucheAbbrechen();
 
-                            Schnittstelle temp = in_Schnittstelle;
+                            Schnittstelle AbgebrocheneSchnittstelle = in_Schnittstelle;
 
                             Computer comp;
                             uc_BaumStruktur1.ZugehörigenComputerErmitteln(in_Schnittstelle, out comp);
@@ -257,15 +255,15 @@ namespace netLog
                             {
                                 foreach (Schnittstelle s in comp.Schnittstellen)
                                 {
-                                    if (s.SchnittstellenName == temp.SchnittstellenName)
+                                    if (s.SchnittstellenName == AbgebrocheneSchnittstelle.SchnittstellenName)
                                     {
-                                        temp = s;
+                                        AbgebrocheneSchnittstelle = s;
                                         break;
                                     }
                                 }
                             }
 
-                            NetzwerkObjekt SchnittstellenStatus = new NetzwerkObjekt(new Authentifizierung("service_user", "<SERVICE_PASSWORD>"), NetzwerkKommandos.ModulsucheAbbrechen, temp);
+                            NetzwerkObjekt SchnittstellenStatus = new NetzwerkObjekt(new Authentifizierung("service_user", "<SERVICE_PASSWORD>"), NetzwerkKommandos.ModulsucheAbbrechen, AbgebrocheneSchnittstelle);
                             Byte[] AntwortOBJ = ByteArray.AusObjektErzeugen(SchnittstellenStatus);
                             NetzwerkPlugins[0].ByteArrayÜberNetzwerkSenden(AntwortOBJ);
                             break;
@@ -295,15 +293,15 @@ namespace netLog
                         {
                               if (priv_ComputerListe[i].Schnittstellen[z].SchnittstellenName == in_Schnittstelle.SchnittstellenName)
                               {
-                                  Type PlugName = in_Schnittstelle.PluginType;
+                                  Type PluginTyp = in_Schnittstelle.PluginType;
 
-                                  if (PlugName != null)
+                                  if (PluginTyp != null)
                                   {
                                       try
                                       {
                                           foreach (iKommunikation Kommunikation in KommunikationsPlugins)
                                           {
-                                              if (Kommunikation.GetType() == PlugName && Kommunikation.SchnittstellenName == priv_ComputerListe[i].Schnittstellen[z].SchnittstellenName)
+                                              if (Kommunikation.GetType() == PluginTyp && Kommunikation.SchnittstellenName == priv_ComputerListe[i].Schnittstellen[z].SchnittstellenName)
                                               {
                                                   try
                                                   {
@@ -344,7 +342,7 @@ namespace netLog
 	    private void Netzwerk_KanalAnzeigeAnfordern(Kanal in_Kanal, IPAddress in_EntfernteIPAdresse, Authentifizierung in_Authentifizierung)
 	    {
 	        decimal SerienNummer = in_Kanal.SerienNummer.Value;
-	        Int16 KanalNummer = Convert.ToInt16(in_Kanal.KanalNummer);
+	        Int16 KanalNummer = in_Kanal.KanalNummer;
 
 	        Int16 i, z;
 	        Schnittstelle sch;
@@ -362,8 +360,8 @@ namespace netLog
 
                         if (AktKanal != null)
 	                    {
-	                        NetzwerkObjekt NeueSchnittstelle = new NetzwerkObjekt(in_Authentifizierung, NetzwerkKommandos.KanalKonfiguration, AktKanal);
-	                        Byte[] AntwortOBJ = ByteArray.AusObjektErzeugen(NeueSchnittstelle);
+	                        NetzwerkObjekt KanalKonfiguration = new NetzwerkObjekt(in_Authentifizierung, NetzwerkKommandos.KanalKonfiguration, AktKanal);
+	                        Byte[] AntwortOBJ = ByteArray.AusObjektErzeugen(KanalKonfiguration);
 	                        NetzwerkPlugins[0].ByteArrayÜberNetzwerkSenden(AntwortOBJ, in_EntfernteIPAdresse);
 	                        return;
 	                    }
@@ -486,8 +484,8 @@ namespace netLog
 		                    }
                             SchaltKanäleUpdaten(LokalerKanal);
                             
-                            NetzwerkObjekt NeueSchnittstelle = new NetzwerkObjekt(in_Authentifizierung, NetzwerkKommandos.KanalÄnderungEintreffend, LokalerKanal);
-		                    Byte[] AntwortOBJ = ByteArray.AusObjektErzeugen(NeueSchnittstelle);
+                            NetzwerkObjekt KanalÄnderung = new NetzwerkObjekt(in_Authentifizierung, NetzwerkKommandos.KanalÄnderungEintreffend, LokalerKanal);
+		                    Byte[] AntwortOBJ = ByteArray.AusObjektErzeugen(KanalÄnderung);
 		                    NetzwerkPlugins[0].ByteArrayÜberNetzwerkSenden(AntwortOBJ);
 
 		                    return;
@@ -518,8 +516,8 @@ namespace netLog
 
 		                if (AktSchaltModul != null)
 		                {
-		                    NetzwerkObjekt NeueSchnittstelle = new NetzwerkObjekt(in_Authentifizierung, NetzwerkKommandos.SchaltModulKonfiguration, AktSchaltModul);
-		                    Byte[] AntwortOBJ = ByteArray.AusObjektErzeugen(NeueSchnittstelle);
+		                    NetzwerkObjekt SchaltModulKonfiguration = new NetzwerkObjekt(in_Authentifizierung, NetzwerkKommandos.SchaltModulKonfiguration, AktSchaltModul);
+		                    Byte[] AntwortOBJ = ByteArray.AusObjektErzeugen(SchaltModulKonfiguration);
 		                    NetzwerkPlugins[0].ByteArrayÜberNetzwerkSenden(AntwortOBJ, in_EntfernteIPAdresse);
 		                    return;
 		                }
@@ -578,8 +576,8 @@ namespace netLog
 		                    
                             LokalerSchaltModul = sch.SchaltModulSuchen((Decimal)in_SchaltModul.SerienNummer);
 		                    
-		                    NetzwerkObjekt NeueSchnittstelle = new NetzwerkObjekt(in_Authentifizierung, NetzwerkKommandos.SchaltModulÄnderungEintreffend, LokalerSchaltModul);
-		                    Byte[] AntwortOBJ = ByteArray.AusObjektErzeugen(NeueSchnittstelle);
+		                    NetzwerkObjekt SchaltModulÄnderung = new NetzwerkObjekt(in_Authentifizierung, NetzwerkKommandos.SchaltModulÄnderungEintreffend, LokalerSchaltModul);
+		                    Byte[] AntwortOBJ = ByteArray.AusObjektErzeugen(SchaltModulÄnderung);
 		                    NetzwerkPlugins[0].ByteArrayÜberNetzwerkSenden(AntwortOBJ);
                             break;
 		                }
@@ -606,8 +604,8 @@ namespace netLog
                 {
                     if (priv_ComputerListe[i] == null)
                         break;
-                    NetzwerkObjekt NeueSchnittstelle = new NetzwerkObjekt(in_Authentifizierung, NetzwerkKommandos.LogStartInMiritec, new object[] { priv_ComputerListe[i], priv_b_AufzeichnungStarten ,Sprache});
-                    byte[] AntwortOBJ = ByteArray.AusObjektErzeugen(NeueSchnittstelle);
+                    NetzwerkObjekt ComputerAnzeige = new NetzwerkObjekt(in_Authentifizierung, NetzwerkKommandos.LogStartInMiritec, new object[] { priv_ComputerListe[i], priv_b_AufzeichnungStarten ,Sprache});
+                    byte[] AntwortOBJ = ByteArray.AusObjektErzeugen(ComputerAnzeige);
                     NetzwerkPlugins[0].ByteArrayÜberNetzwerkSenden(AntwortOBJ, in_EntfernteIPAdresse);
                     return;
                 }
