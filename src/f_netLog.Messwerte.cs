@@ -72,12 +72,8 @@ namespace netLog
               }
             }
 
-          String SeperatorDezimal = CultureInfo.CurrentUICulture.NumberFormat.NumberDecimalSeparator;
           string Text = null;
 
-          // This difference is computed but not read anywhere below; for serial number 1005 and
-          // channel 5 it would be 1000.
-          decimal SerienNummerMitKanalNummer = e.SerienNummer - e.KanalNummer;
           Lokalisierung.Lokalisierung.FehlerMeldungen._enum MeldungsCode = (Lokalisierung.Lokalisierung.FehlerMeldungen._enum)e.FehlerCode;
 
           for (Int16 iComputer = 0; iComputer < priv_ComputerListe.Count; iComputer++)
@@ -111,9 +107,9 @@ namespace netLog
                     Boolean ÄnderungImAlarmBereich = false;
                     // The execution status is only stored when the incoming error code is OK, so
                     // an error value leaves the previous status code in place.
-                    if (Convert.ToInt64(e.FehlerCode) == (Int64)Lokalisierung.Lokalisierung.FehlerMeldungen._enum.OK)
+                    if (e.FehlerCode == (Int64)Lokalisierung.Lokalisierung.FehlerMeldungen._enum.OK)
                       {
-                      Kanal.WertSetzen(WerteTyp.AusführungsStatusCode, Zeitpunkt, Convert.ToInt64(e.StatusCode), Convert.ToInt64(e.FehlerCode), e.Lesen);
+                      Kanal.WertSetzen(WerteTyp.AusführungsStatusCode, Zeitpunkt, e.StatusCode, e.FehlerCode, e.Lesen);
                       }
 
                     #region Werte entsprechend dem Wertetyp in Kanalbeschreibung setzen
@@ -288,9 +284,7 @@ namespace netLog
                         Kanal.WertSetzen(e.WerteTyp, Zeitpunkt, Convert.ToDouble(e.Wert), e.FehlerCode, e.Lesen);
                         break;
                       case WerteTyp.AnzeigeEinheit:
-                        // The localized unit text is looked up but not used; only the numeric unit
-                        // code is compared and stored.
-                        String Test = Lokalisierung.Lokalisierung.Einheiten.GetString(Convert.ToInt64(e.Wert));
+                        // Only the numeric unit code is compared and stored.
                         if (!Kanal.AnzeigeEinheit.HasValue ||
                            Kanal.AnzeigeEinheit.Value != Convert.ToInt32(e.Wert))
                           {
@@ -299,8 +293,6 @@ namespace netLog
                         Kanal.WertSetzen(e.WerteTyp, Zeitpunkt, Convert.ToInt32(e.Wert), e.FehlerCode, e.Lesen);
                         break;
                       case WerteTyp.AnzeigeMessart:
-                        String AnzeigeMessart = Lokalisierung.Lokalisierung.Messarten.GetString(Convert.ToInt64(e.Wert));
-
                         if (!Kanal.AnzeigeMessart.HasValue ||
                         Kanal.AnzeigeMessart.Value != Convert.ToInt32(e.Wert))
                           {
@@ -339,8 +331,6 @@ namespace netLog
                         Kanal.WertSetzen(e.WerteTyp, Zeitpunkt, Convert.ToDouble(e.Wert), e.FehlerCode, e.Lesen);
                         break;
                       case WerteTyp.MessEinheit:
-                        String MessEinheit = Lokalisierung.Lokalisierung.Einheiten.GetString(Convert.ToInt64(e.Wert));
-
                         // Written as "not (present and equal)", which is the same test as the
                         // "absent or different" form in the cases above.
                         if (!(Kanal.MessEinheit.HasValue && Kanal.MessEinheit.Value == Convert.ToInt32(e.Wert)))
@@ -350,8 +340,6 @@ namespace netLog
                         Kanal.WertSetzen(e.WerteTyp, Zeitpunkt, Convert.ToInt32(e.Wert), e.FehlerCode, e.Lesen);
                         break;
                       case WerteTyp.MessMessart:
-                        String MessMessart = Lokalisierung.Lokalisierung.Messarten.GetString(Convert.ToInt64(e.Wert));
-
                         if (!(Kanal.MessMessart.HasValue && Kanal.MessMessart.Value == Convert.ToInt32(e.Wert)))
                           {
                           ÄnderungImAlarmBereich = true;
@@ -391,10 +379,7 @@ namespace netLog
                     if (Kanal.FehlerCodeGeändert(e.WerteTyp) ||
                       Kanal.StatusCodeHatSichGeändert)
                       {
-                      // The null test is redundant after GetValueOrDefault, which already yields
-                      // false for null.
-                      if (Kanal.VerwendeKanalInAufzeichnung.GetValueOrDefault() &&
-                         Kanal.VerwendeKanalInAufzeichnung != null)
+                      if (Kanal.VerwendeKanalInAufzeichnung.GetValueOrDefault())
                         {
                         Datenbank_NeuenZustandSchreiben(Kanal.SerienNummer.Value,
                                             Kanal.KanalNummer,
@@ -518,13 +503,13 @@ namespace netLog
     /// </summary>
     void SchaltAusgangSetzen(Boolean in_b_SofortSetzen)
     {
-      MethodInvoker UpDateGuiVorHandler = null;
+      MethodInvoker AlleSchaltAusgängeSetzen = null;
 
       if (priv_b_AufzeichnungStarten)
       {
-                        if (UpDateGuiVorHandler == null)
+                        if (AlleSchaltAusgängeSetzen == null)
                           {
-                          UpDateGuiVorHandler = delegate
+                          AlleSchaltAusgängeSetzen = delegate
                             {
                               // The counter is incremented on every pass; once it is above 25,
                               // every output is resent even if unchanged, so clients that missed a
@@ -586,9 +571,9 @@ namespace netLog
 
                         // Queuing onto a disposed form would throw, so the pass is skipped once
                         // the form is closing.
-                        if (this != null && !this.Disposing && !this.IsDisposed)
+                        if (!this.Disposing && !this.IsDisposed)
                           {
-                          this.BeginInvoke(UpDateGuiVorHandler);
+                          this.BeginInvoke(AlleSchaltAusgängeSetzen);
                           }
                         } // b_AufzeichnungStarten
                         } // SchaltAusgangSetzen
@@ -624,7 +609,7 @@ namespace netLog
         DateTime Zeitpunkt = AufZeitunterschiedKorrigieren(e.ZeitpunktDerMeldung);
 
         // Bereich über die Parameter holen und prüfen ob dieser von der Art Kanal ist
-        KanalBeschreibung.KanalBeschreibung.Kanal Kanal = ((System.Object[])e.Parameter)[0] as KanalBeschreibung.KanalBeschreibung.Kanal;
+        KanalBeschreibung.KanalBeschreibung.Kanal Kanal = e.Parameter[0] as KanalBeschreibung.KanalBeschreibung.Kanal;
         // An empty text is not shown, but the message is still sent over the network.
         String MeldungsText = "";
 
@@ -632,10 +617,10 @@ namespace netLog
         if (e.ArtDerMeldung == ArtDerMeldung.Warnung)
           {
           // Kontrollieren ob die Meldung den benötigten Umfang hat
-          if (((System.Object[])e.Parameter).Length >= 2)
+          if (e.Parameter.Length >= 2)
             {
             // Wert im Parameter enthalten
-            TimeSpan IstWert = ((TimeSpan)((System.Object[])e.Parameter)[1]);
+            TimeSpan IstWert = (TimeSpan)e.Parameter[1];
 
             // Meldungstext zusammen bauen
             if (Kanal.BeschreibungName != null && Kanal.BeschreibungName != "")
