@@ -37,16 +37,16 @@ namespace netLog
         this.AufZeitunterschiedKorrigieren(e.ZeitpunktDerMeldung);
 
         string Meldung = "";
-        if (((object[])((MeldungsAusgabe.MeldungenParameterEventArgs)e).Parameter)[0].GetType() == typeof(KanalBeschreibung.KanalBeschreibung.Kanal))
+        if (e.Parameter[0].GetType() == typeof(KanalBeschreibung.KanalBeschreibung.Kanal))
         {
-          Kanal = ((object[])((MeldungsAusgabe.MeldungenParameterEventArgs)e).Parameter)[0] as KanalBeschreibung.KanalBeschreibung.Kanal;
+          Kanal = e.Parameter[0] as KanalBeschreibung.KanalBeschreibung.Kanal;
           if (Kanal != null)
           {
             if (Kanal.BeschreibungName != null && Kanal.BeschreibungName != "")
             {
               Meldung = string.Format("{0} {1} \"{2}\" ({3}) {4}{5} {6}",
-                  ((MeldungsAusgabe.MeldungenBaseEventArgs)e).ZeitpunktDerMeldung.ToLocalTime(),
-                  ((MeldungsAusgabe.MeldungenBaseEventArgs)e).SchnittstellenName,
+                  e.ZeitpunktDerMeldung.ToLocalTime(),
+                  e.SchnittstellenName,
                   Kanal.BeschreibungName,
                   Kanal.Identifikation,
                   Lokalisierung.Properties.Resources.Labels_Kanal,
@@ -57,8 +57,8 @@ namespace netLog
             else
             {
               Meldung = string.Format("{0} {1} {2} - {3} {4}{5} {6}",
-                  ((MeldungsAusgabe.MeldungenBaseEventArgs)e).ZeitpunktDerMeldung.ToLocalTime(),
-                  ((MeldungsAusgabe.MeldungenBaseEventArgs)e).SchnittstellenName,
+                  e.ZeitpunktDerMeldung.ToLocalTime(),
+                  e.SchnittstellenName,
                   Kanal.GeräteType,
                   Kanal.Identifikation,
                   Lokalisierung.Properties.Resources.Labels_Kanal,
@@ -71,8 +71,8 @@ namespace netLog
         else
         {
           Meldung = string.Format("{0} {1} {2}",
-                    ((MeldungsAusgabe.MeldungenBaseEventArgs)e).ZeitpunktDerMeldung.ToLocalTime(),
-                    ((MeldungsAusgabe.MeldungenBaseEventArgs)e).SchnittstellenName,
+                    e.ZeitpunktDerMeldung.ToLocalTime(),
+                    e.SchnittstellenName,
                     Lokalisierung.Lokalisierung.FehlerMeldungen.GetText(e.StatusCode)
                     );
         }
@@ -97,9 +97,6 @@ namespace netLog
 
     private void _Konfiguration_evh_SchnittstelleÄnderungenVorgenommen(object sender, KommunikationShared.f_SchnittstellenKonfiguration.ModuleSuchenAngeklicktEventArgs e)
     {
-      string Identifikation = e.Schnittstelle.SchnittstellenName;
-      Type PluginTyp = e.PluginType;
-
       bool SchnittstelleVorhanden = false;
       short SchnittstellenIndex = 0;
       foreach (iKommunikation Plugin in this.KommunikationsPlugins)
@@ -397,10 +394,10 @@ namespace netLog
                                 "case", 
                                 "break" };
 
-          int iZeilenn = 0;
+          int iZeile = 0;
           foreach (string zeile in zeilen)
           {
-            iZeilenn++;
+            iZeile++;
 
             bool fehler = false;
             string fehlermeldung = "";
@@ -408,7 +405,7 @@ namespace netLog
             {
               foreach (CompilerError err in compilerErrors)
               {
-                if (err.Line == iZeilenn)
+                if (err.Line == iZeile)
                 {
                   fehlermeldung += string.Format("{0} in {1},{2}: {3}", err.ErrorNumber, err.Line, err.Column, err.ErrorText) + Environment.NewLine;
                   fehler = true;
