@@ -148,7 +148,7 @@ namespace netLog
 
         private void button5_Click(object sender, EventArgs e)
         {
-            NetzwerkPlugins[0].VerbindungÖffnen(50661);
+            NetzwerkPlugins[0].VerbindungÖffnen(priv_PortNummerDerNetzwerkVerbindung);
         }
 
         private void button6_Click(object sender, EventArgs e)
@@ -258,10 +258,10 @@ namespace netLog
                 {
                     NetzwerkVerbindungShared.Authentifizierung _Authentifizierung = _Form1.Authentifizierung;
 
-                    bool _b_KonfigurationsUserPasswortAkzeptiert;
-                    bool _b_ServiceUserPasswortAkzeptiert;
-                    bool _b_NetzwerkUserPasswortAkzeptiert;
-                    long _l_Ergebnis = Datenbank_AuthentifizierungPrüfen(_Authentifizierung, out _b_KonfigurationsUserPasswortAkzeptiert, out _b_ServiceUserPasswortAkzeptiert, out _b_NetzwerkUserPasswortAkzeptiert);
+                    bool _b_DarfEinstellungenVerändern;
+                    bool _b_DarfAufzeichnungVerändern;
+                    bool _b_DarfInitialisieren;
+                    long _l_Ergebnis = Datenbank_AuthentifizierungPrüfen(_Authentifizierung, out _b_DarfEinstellungenVerändern, out _b_DarfAufzeichnungVerändern, out _b_DarfInitialisieren);
 
                     if (_l_Ergebnis < 0)
                     {
@@ -289,7 +289,7 @@ namespace netLog
                         }
                         return false;
                     }
-                    if (_b_KonfigurationsUserPasswortAkzeptiert || _b_NetzwerkUserPasswortAkzeptiert || _b_ServiceUserPasswortAkzeptiert)
+                    if (_b_DarfEinstellungenVerändern || _b_DarfInitialisieren || _b_DarfAufzeichnungVerändern)
                     {
                         return AufzeichnungÄndern(false, true, false, true);
                     }
@@ -337,8 +337,8 @@ namespace netLog
                 }
                 for (short _int_ComputerIndex = 0; _int_ComputerIndex < this.priv_ComputerListe.Count; _int_ComputerIndex++)
                 {
-                    DateTime _dtm_ZeitInformationAb2009 = KorrigierteUniverselleUhrzeit;
-                    ArrayList _ArrayList_KanäleDieEntferntWerdenMüssen = new ArrayList();
+                    DateTime _dtm_AufzeichnungsZeitpunkt = KorrigierteUniverselleUhrzeit;
+                    ArrayList _ArrayList_SchnittstellenDieEntferntWerdenMüssen = new ArrayList();
                     if (priv_ComputerListe[_int_ComputerIndex].MACAdresse == this.Computer.MACAdresse)
                     {
                         for (short _int_SchnittstellenIndex = 0;
@@ -353,7 +353,7 @@ namespace netLog
                                 {
                                     if (_Plugin.StatusAnfordern() == KanalBeschreibung.KanalBeschreibung.Schnittstelle.Status.nichtVorhanden)
                                     {
-                                        _ArrayList_KanäleDieEntferntWerdenMüssen.Add(priv_ComputerListe[_int_ComputerIndex].Schnittstellen[_int_SchnittstellenIndex].SchnittstellenName);
+                                        _ArrayList_SchnittstellenDieEntferntWerdenMüssen.Add(priv_ComputerListe[_int_ComputerIndex].Schnittstellen[_int_SchnittstellenIndex].SchnittstellenName);
                                         _b_PluginWurdeEntfernt = true;
                                     }
                                     break;
@@ -399,27 +399,27 @@ namespace netLog
                                                 {
                                                     if (in_b_AufzeichnungStarten == true)
                                                     {
-                                                        Int64 _Wert = 1000;
-                                                        this.Datenbank_NeuenMesswertSchreiben(_Kanal.SerienNummer.Value, _Kanal.KanalNummer, _Wert, 0, _dtm_ZeitInformationAb2009, 0, this.MACAdresse,
+                                                        Int64 _Wert = (Int64)Lokalisierung.Lokalisierung.FehlerMeldungen._enum.AufzeichnungGestartet;
+                                                        this.Datenbank_NeuenMesswertSchreiben(_Kanal.SerienNummer.Value, _Kanal.KanalNummer, _Wert, 0, _dtm_AufzeichnungsZeitpunkt, 0, this.MACAdresse,
                                                             new NetzwerkVerbindungShared.Authentifizierung("svc_datalogger", "<SERVICE_PASSWORD>"));
                                                     }
                                                     if (in_b_AufzeichnungStoppen == true)
                                                     {
-                                                        Int64 _Wert = 1001;
+                                                        Int64 _Wert = (Int64)Lokalisierung.Lokalisierung.FehlerMeldungen._enum.AufzeichnungBeendet;
 
-                                                        this.Datenbank_NeuenMesswertSchreiben(_Kanal.SerienNummer.Value, _Kanal.KanalNummer, _Wert, 0, _dtm_ZeitInformationAb2009, 0, this.MACAdresse,
+                                                        this.Datenbank_NeuenMesswertSchreiben(_Kanal.SerienNummer.Value, _Kanal.KanalNummer, _Wert, 0, _dtm_AufzeichnungsZeitpunkt, 0, this.MACAdresse,
                                                             new NetzwerkVerbindungShared.Authentifizierung("svc_datalogger", "<SERVICE_PASSWORD>"));
                                                     }
                                                     if (in_b_ProgrammWirdBeendet == true)
                                                     {
-                                                        Int64 _Programmende = 1101;
+                                                        Int64 _Programmende = (Int64)Lokalisierung.Lokalisierung.FehlerMeldungen._enum.ProgrammBeendet;
 
                                                         this.Datenbank_NeuenMesswertSchreiben(_Kanal.SerienNummer.Value, _Kanal.KanalNummer, _Programmende, 0, _dtm_UniverselleUhrzeit, 0, this.MACAdresse,
                                                             new NetzwerkVerbindungShared.Authentifizierung("svc_datalogger", "<SERVICE_PASSWORD>"));
                                                     }
                                                     if (in_b_ProgrammWirdGestartet == true)
                                                     {
-                                                        Int64 _Programmstart = 1100;
+                                                        Int64 _Programmstart = (Int64)Lokalisierung.Lokalisierung.FehlerMeldungen._enum.ProgrammGestartet;
                                                         this.Datenbank_NeuenMesswertSchreiben( _Kanal.SerienNummer.Value, _Kanal.KanalNummer, _Programmstart, 0, _dtm_UniverselleUhrzeit, 0, this.MACAdresse,
                                                             new NetzwerkVerbindungShared.Authentifizierung("svc_datalogger", "<SERVICE_PASSWORD>"));
                                                     }
@@ -430,9 +430,9 @@ namespace netLog
                                 }
                             }
                         }
-                        if (_ArrayList_KanäleDieEntferntWerdenMüssen.Count > 0)
+                        if (_ArrayList_SchnittstellenDieEntferntWerdenMüssen.Count > 0)
                         {
-                            foreach (object _object in _ArrayList_KanäleDieEntferntWerdenMüssen)
+                            foreach (object _object in _ArrayList_SchnittstellenDieEntferntWerdenMüssen)
                             {
                                 String _str_SchnittstellenName = Convert.ToString(_object);
                                 foreach (KanalBeschreibung.KanalBeschreibung.Schnittstelle _Schnittstelle in priv_ComputerListe[_int_ComputerIndex].Schnittstellen)
@@ -529,11 +529,6 @@ namespace netLog
         }
         private void _Kanal_evh_ZyklusZeitÜberschritten(object sender, EventArgs e)
         {
-            object[] _object = sender as object[];
-
-            KanalBeschreibung.KanalBeschreibung.Schnittstelle _Schnittstelle = _object[0] as KanalBeschreibung.KanalBeschreibung.Schnittstelle;
-
-            KanalBeschreibung.KanalBeschreibung.Kanal _KanalBeschreibung = _object[1] as KanalBeschreibung.KanalBeschreibung.Kanal;
         }
 
         private void button7_Click(object sender, EventArgs e)
@@ -561,7 +556,7 @@ namespace netLog
         
         private void privstMessTimer_Disposed(object sender, EventArgs e)
         {
-            FehlerBerichtErstattung.FehlerBerichtErstattung.Erzeugen(String.Format("privstMessTimer Disposed"), this.GetType(), MethodBase.GetCurrentMethod(), EventLogEntryType.Warning);
+            FehlerBerichtErstattung.FehlerBerichtErstattung.Erzeugen("privstMessTimer Disposed", this.GetType(), MethodBase.GetCurrentMethod(), EventLogEntryType.Warning);
         }
         private void privstMessTimer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
         {
@@ -619,7 +614,7 @@ namespace netLog
 
                                                             if (_b_ParameterGültig == true && _decimal_SerienNummer.HasValue && _int16_KanalNummer.HasValue && _enum_DatenWerteTyp.HasValue)
                                                             {
-                                                                if (_int_ModulNummer < 0 || _int_KanalNummer < 0 || (int)_enum_DatenWerteTyp == (int)WerteTyp.DigitaleAusgänge)
+                                                                if (_int_ModulNummer < 0 || _int_KanalNummer < 0 || _enum_DatenWerteTyp == WerteTyp.DigitaleAusgänge)
                                                                 {
                                                                     if (this.priv_b_AutomatischeModulsucheAktiviert == true || this.priv_b_AufzeichnungStarten == false)
                                                                     {
@@ -635,18 +630,18 @@ namespace netLog
                                                                 {
                                                                     if (priv_ComputerListe[_int_ComputerIndex].Schnittstellen[_int_SchnittstellenIndex].Module[_int_ModulNummer].Kanäle[_int_KanalNummer] != null)
                                                                     {
-                                                                        _Plugin.WertAnfordern((decimal)_decimal_SerienNummer, Convert.ToInt16(_int16_KanalNummer), _enum_DatenWerteTyp.Value, null);
+                                                                        _Plugin.WertAnfordern((decimal)_decimal_SerienNummer, _int16_KanalNummer.Value, _enum_DatenWerteTyp.Value, null);
                                                                     }
                                                                 }
                                                                 else
                                                                 {
-                                                                    _Plugin.WertAnfordern((decimal)_decimal_SerienNummer, Convert.ToInt16(_int16_KanalNummer), _enum_DatenWerteTyp.Value, null);
+                                                                    _Plugin.WertAnfordern((decimal)_decimal_SerienNummer, _int16_KanalNummer.Value, _enum_DatenWerteTyp.Value, null);
                                                                 }
                                                             }
                                                         }
                                                         else if (_Plugin.AnzahlDerVorhandenenBefehle > 500)
                                                         {
-                                                            this._Plugin_evh_StatusAusgeben(this, new MeldungsAusgabe.StatusEventArgs(2003, new object[] { _Plugin.AnzahlDerVorhandenenBefehle }, MeldungsAusgabe.ArtDerMeldung.Warnung, _Plugin.SchnittstellenName));
+                                                            this._Plugin_evh_StatusAusgeben(this, new MeldungsAusgabe.StatusEventArgs((Int64)Lokalisierung.Lokalisierung.FehlerMeldungen._enum.BefehlsWarteschlangeZuLang, new object[] { _Plugin.AnzahlDerVorhandenenBefehle }, MeldungsAusgabe.ArtDerMeldung.Warnung, _Plugin.SchnittstellenName));
                                                             _Plugin.AlleBefehleEntfernen();
                                                         }
                                                         break;
@@ -654,7 +649,6 @@ namespace netLog
                                                 }
                                                 catch (Exception err)
                                                 {
-                                                    MethodBase.GetCurrentMethod();
                                                     FehlerBerichtErstattung.FehlerBerichtErstattung.Erzeugen(
                                                         null, this.GetType(),
                                                         MethodBase.GetCurrentMethod(),
@@ -671,7 +665,6 @@ namespace netLog
             }
             catch (Exception err)
             {
-                MethodBase.GetCurrentMethod();
                 FehlerBerichtErstattung.FehlerBerichtErstattung.Erzeugen(
                     null, this.GetType(), 
                     MethodBase.GetCurrentMethod(), 
@@ -683,16 +676,16 @@ namespace netLog
                 {
                     privstMessTimer.Elapsed -= new System.Timers.ElapsedEventHandler(privstMessTimer_Elapsed);
                     privstMessTimer.Elapsed += new System.Timers.ElapsedEventHandler(privstMessTimer_Elapsed);
-                    Int64 _ZeitintervallUntil = 5000;
+                    Int64 _Zeitintervall = 5000;
                     if (this.priv_b_AufzeichnungStarten == false)
                     {
-                        _ZeitintervallUntil = 1000;
+                        _Zeitintervall = 1000;
                     }
                     else
                     {
-                        _ZeitintervallUntil = 5000;
+                        _Zeitintervall = 5000;
                     }
-                    privstMessTimer.Interval = _ZeitintervallUntil;
+                    privstMessTimer.Interval = _Zeitintervall;
                     privstMessTimer.Start();
                 }
             }
@@ -740,8 +733,8 @@ namespace netLog
             {
                 // Open file
                 _MyFileStream = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.None);
-                int _int_FileLenght = Convert.ToInt32(_MyFileStream.Length);
-                _ByteArray = new byte[_int_FileLenght];
+                int _int_FileLength = Convert.ToInt32(_MyFileStream.Length);
+                _ByteArray = new byte[_int_FileLength];
 
                 // read file to byte[]
                 _MyFileStream.Read(_ByteArray, 0, _ByteArray.Length);
