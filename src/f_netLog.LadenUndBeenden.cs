@@ -111,7 +111,7 @@ namespace netLog
 
                     #region Dateipfad ermitteln
                     string _DateiPfad;
-                    _DateiPfad = Environment.GetFolderPath(Environment.SpecialFolder.Personal).ToString();
+                    _DateiPfad = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
                     #endregion
 
                     // The file name contains the MAC address, so each network card has its own
@@ -167,7 +167,7 @@ namespace netLog
                     {
                         f_DatenbankVerbindungHerstellen _DVH = new f_DatenbankVerbindungHerstellen();
                         _DVH.Sprache = Sprache;
-                        _DVH.IPAdresse = new IPAddress(new byte[4] { 127, 0, 0, 1 });
+                        _DVH.IPAdresse = IPAddress.Loopback;
                         _DVH.PortNummer = 5432;
 
                         string _str_Text = Lokalisierung.Properties.Resources.MeldungsTexte_VerbindungZurDatenbankHerstellen;
@@ -263,7 +263,7 @@ namespace netLog
                             Exception _e = null;
                             // A local address counts as reachable without a ping, so the check
                             // below is skipped for 127.0.0.1.
-                            if (priv_IPAdresseDerDatenbank.Equals(new IPAddress(new byte[4] { 127, 0, 0, 1 })))
+                            if (priv_IPAdresseDerDatenbank.Equals(IPAddress.Loopback))
                                 _b_Verbunden = true;
                             if (!_b_Verbunden)
                                 _b_Verbunden = NetzwerkVerbindungShared.NetzwerkInformationen.Ping(priv_IPAdresseDerDatenbank.ToString(), out _e);
@@ -276,7 +276,7 @@ namespace netLog
 
                             f_DatenbankVerbindungHerstellen _DVH = new f_DatenbankVerbindungHerstellen();
                             _DVH.Sprache = Sprache;
-                            _DVH.IPAdresse = new IPAddress(new byte[4] { 127, 0, 0, 1 });
+                            _DVH.IPAdresse = IPAddress.Loopback;
                             _DVH.PortNummer = 5432;
 
                             string _str_Text = Lokalisierung.Properties.Resources.MeldungsTexte_VerbindungZurDatenbankHerstellen;
@@ -476,7 +476,7 @@ namespace netLog
                     #region ComputerListe speichern
 
                     string _DateiPfad;
-                    _DateiPfad = Environment.GetFolderPath(Environment.SpecialFolder.Personal).ToString();
+                    _DateiPfad = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
 
                     foreach (KanalBeschreibung.KanalBeschreibung.Computer _Computer in priv_ComputerListe)
                     {
@@ -549,7 +549,7 @@ namespace netLog
                 FehlerBerichtErstattung.FehlerBerichtErstattung.Erzeugen(null, GetType(), MethodBase.GetCurrentMethod(), _e);
             }
             // Runs on every closing attempt, even when closing is cancelled above.
-            FehlerBerichtErstattung.FehlerBerichtErstattung.Erzeugen(string.Format("BelreDor net beendet"), GetType(), MethodBase.GetCurrentMethod(), EventLogEntryType.Warning);
+            FehlerBerichtErstattung.FehlerBerichtErstattung.Erzeugen("BelreDor net beendet", GetType(), MethodBase.GetCurrentMethod(), EventLogEntryType.Warning);
         }
 
         #region DataGridView1
@@ -649,9 +649,9 @@ namespace netLog
                     Text += "RC" + _FVI.FileBuildPart.ToString() + "." + _FVI.FilePrivatePart.ToString();
                 }
 
-                if (File.Exists(Environment.GetFolderPath(Environment.SpecialFolder.System).ToString() + "\\EASYB32E.dll"))
+                if (File.Exists(Environment.GetFolderPath(Environment.SpecialFolder.System) + "\\EASYB32E.dll"))
                 {
-                    _FVI = FileVersionInfo.GetVersionInfo(Environment.GetFolderPath(Environment.SpecialFolder.System).ToString() + "\\EASYB32E.dll");
+                    _FVI = FileVersionInfo.GetVersionInfo(Environment.GetFolderPath(Environment.SpecialFolder.System) + "\\EASYB32E.dll");
                     _str_Version = _str_Version + " " + _FVI.FileName.Replace(Path.GetDirectoryName(Assembly.GetCallingAssembly().GetName().CodeBase).Replace("file:\\", "") + "\\", "") + " V";
                     if (_FVI.FilePrivatePart > 0)
                     {

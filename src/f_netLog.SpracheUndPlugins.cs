@@ -382,9 +382,9 @@ namespace netLog
 											};
 
 										// thread-sicherer Durchlauf des MethodInvokers
-										if (((Control)uc_BaumStruktur1).InvokeRequired)
+										if (uc_BaumStruktur1.InvokeRequired)
 										{
-											((Control)uc_BaumStruktur1).BeginInvoke(method);
+											uc_BaumStruktur1.BeginInvoke(method);
 										}
 										else
 										{
@@ -420,7 +420,7 @@ namespace netLog
 		{
 			// The channel table and the stored configuration lookup run before the zero serial
 			// number check below, so they also run for serial number 0.
-			Datenbank_KanalTabelleAnlegen(e.SchaltModul.SerienNummer.Value, (short)1,
+			Datenbank_KanalTabelleAnlegen(e.SchaltModul.SerienNummer.Value, 1,
 			                              new Authentifizierung("collector_service", "SERVICE_PASSWORD_PLACEHOLDER"));
 
 			DateTime dtAktueller_Zeitstempel;
@@ -534,10 +534,10 @@ namespace netLog
 		private void tsmiVirtuellerKanalToolStripMenuItem_Click(object sender, EventArgs e)
 		{
 			GUIModulKonfiguration.f_VirtuellerKanalKonfiguration form = new f_VirtuellerKanalKonfiguration();
-			KanalBeschreibung.KanalBeschreibung.VirtuellerKanal test = new KanalBeschreibung.KanalBeschreibung.VirtuellerKanal("Virtueller Kanal 1", Guid.Empty, new decimal(1, -1, 0, false, 0), 1);
+			KanalBeschreibung.KanalBeschreibung.VirtuellerKanal _virtuellerKanal = new KanalBeschreibung.KanalBeschreibung.VirtuellerKanal("Virtueller Kanal 1", Guid.Empty, new decimal(1, -1, 0, false, 0), 1);
 			// The channel starts empty and then watches every channel of every module on every
 			// computer that is currently known.
-			test.AlleZuÜberwachendenKanäleEntfernen();
+			_virtuellerKanal.AlleZuÜberwachendenKanäleEntfernen();
 
 			foreach (KanalBeschreibung.KanalBeschreibung.Computer _computer in priv_ComputerListe)
 			{
@@ -547,12 +547,12 @@ namespace netLog
 					{
 						foreach (KanalBeschreibung.KanalBeschreibung.Kanal _kanal in _modul.Kanäle)
 						{
-							test.ZuÜberwachendenKanalHinzufügen(_kanal);
+							_virtuellerKanal.ZuÜberwachendenKanalHinzufügen(_kanal);
 						}
 					}
 				}
 			}
-			form.VirtuellerKanal = test;
+			form.VirtuellerKanal = _virtuellerKanal;
 			form.evh_CodeNeuKompilieren += _VirtuellerKanalKonfiguration_evh_CodeNeuKompilieren;
 			form.evh_ÄnderungenAmKanalVorgenommen += _VirtuellerKanalKonfiguration_evh_ÄnderungenAmKanalVorgenommen;
 			form.Show();
@@ -568,7 +568,6 @@ namespace netLog
 			// Compilation has to be enabled before Kompilieren takes the user code fragment.
 			e.VirtuellerKanal.KompilationFreigeben();
 			e.VirtuellerKanal.Kompilieren(e.UserCodeFragment);
-			var wert = e.VirtuellerKanal.BerechneterWert;
 		}
 
 		#endregion

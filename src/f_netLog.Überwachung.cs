@@ -119,7 +119,7 @@ namespace netLog
             }
 
             FehlerBerichtErstattung.FehlerBerichtErstattung.Erzeugen(
-                string.Format("Kanal Überwachungs Thread gestartet"), GetType(), MethodInfo.GetCurrentMethod(),
+                "Kanal Überwachungs Thread gestartet", GetType(), MethodInfo.GetCurrentMethod(),
 
                 EventLogEntryType.SuccessAudit);
         }
@@ -140,7 +140,7 @@ namespace netLog
                 if (thKanäleÜberwachen.IsAlive)
                 {
                     FehlerBerichtErstattung.FehlerBerichtErstattung.Erzeugen(
-                        string.Format("Kanal Überwachungs Thread nach 5 Sekunden nicht beendet"), GetType(),
+                        "Kanal Überwachungs Thread nach 5 Sekunden nicht beendet", GetType(),
                         MethodInfo.GetCurrentMethod(),
                         EventLogEntryType.FailureAudit);
 
@@ -152,7 +152,7 @@ namespace netLog
             thKanäleÜberwachen = null;
 
             FehlerBerichtErstattung.FehlerBerichtErstattung.Erzeugen(
-                string.Format("Kanal Überwachungs Thread beendet"), GetType(), MethodInfo.GetCurrentMethod(),
+                "Kanal Überwachungs Thread beendet", GetType(), MethodInfo.GetCurrentMethod(),
                 EventLogEntryType.SuccessAudit);
         }
 
@@ -340,16 +340,16 @@ namespace netLog
             {
                 Authentifizierung oDatenbankZugang = oPasswordForm.Authentifizierung;
 
-                bool bDatenbankIsFullAccess;
-                bool bDatenbankIsMachineAccess;
-                bool bDatenbankIsNothing;
+                bool bDarfEinstellungenVerändern;
+                bool bDarfAufzeichnungVerändern;
+                bool bDarfInitialisieren;
 
 
                 // Datenbank benutzern testen, ob diese aktiv ist
                 var iResult = Datenbank_AuthentifizierungPrüfen(oDatenbankZugang,
-                    out bDatenbankIsFullAccess,
-                    out bDatenbankIsMachineAccess,
-                    out bDatenbankIsNothing);
+                    out bDarfEinstellungenVerändern,
+                    out bDarfAufzeichnungVerändern,
+                    out bDarfInitialisieren);
                 // A negative result means the login failed. -666 and -333 have their own messages,
                 // and any other negative value gets the machine-access message.
                 if (iResult < 0)
@@ -385,14 +385,14 @@ namespace netLog
 
                 // This holds when at least one of the access flags is true. It is false when none
                 // is set, and then nothing happens at all.
-                if (bDatenbankIsFullAccess || bDatenbankIsNothing || bDatenbankIsMachineAccess)
+                if (bDarfEinstellungenVerändern || bDarfInitialisieren || bDarfAufzeichnungVerändern)
                 {
                     var oDatenbankVerbindungHerstellen = new f_DatenbankVerbindungHerstellen();
 
                     // default IP 127.0.0.1 port 5432
                     {
                         oDatenbankVerbindungHerstellen.Sprache = Sprache;
-                        oDatenbankVerbindungHerstellen.IPAdresse = new IPAddress(new byte[] {127, 0, 0, 1});
+                        oDatenbankVerbindungHerstellen.IPAdresse = IPAddress.Loopback;
                         oDatenbankVerbindungHerstellen.PortNummer = 5432;
 
                         var sBeschreibung =
@@ -415,7 +415,7 @@ namespace netLog
                                 {
                                     // The delegate is run through BeginInvoke on a thread-pool
                                     // thread, so the connection is built outside the UI thread.
-                                    var InvokeTest = new MethodInvoker(delegate
+                                    var VerbindungAufbauen = new MethodInvoker(delegate
                                     {
                                         try
                                         {
@@ -449,7 +449,7 @@ namespace netLog
                                                 oEx);
                                         }
                                     });
-                                    InvokeTest.BeginInvoke(null, null);
+                                    VerbindungAufbauen.BeginInvoke(null, null);
                                 }
                             // Close is reached right after BeginInvoke, so the form closes while
                             // the connection may still be being built.
