@@ -8,19 +8,19 @@ namespace netLog
             {
                 Lokalisierung.Lokalisierung.Sprache = this.Sprache;
 
-                bool authentifiziert = false;
-                bool paramTreeSystemFreigabe = false;
-                bool fehlenderZugriffsSchutz = false;
+                bool darfEinstellungenVerändern = false;
+                bool darfAufzeichnungVerändern = false;
+                bool darfInitialisieren = false;
 
-                long computerPosition = this.Datenbank_AuthentifizierungPrüfen(e.NetzwerkDatenObjekt.Authentifizierung, out authentifiziert, out paramTreeSystemFreigabe, out fehlenderZugriffsSchutz);
+                long benutzerID = this.Datenbank_AuthentifizierungPrüfen(e.NetzwerkDatenObjekt.Authentifizierung, out darfEinstellungenVerändern, out darfAufzeichnungVerändern, out darfInitialisieren);
 
-                if (computerPosition >= 0)
+                if (benutzerID >= 0)
                 {
                     switch (e.NetzwerkDatenObjekt.Kommando)
                     {
                         case NetzwerkVerbindungShared.NetzwerkKommandos.AlleSchnittstellenAnfordern:
                             {
-                                if (authentifiziert)
+                                if (darfEinstellungenVerändern)
                                 {
                                     if (!this.priv_b_AufzeichnungStarten) Netzwerk_SchnittstellenAuflisten();
                                     else
@@ -28,7 +28,7 @@ namespace netLog
                                         Netzwerk_AufzeichnungLäuft(e.NetzwerkDatenObjekt.Authentifizierung, this.priv_b_AufzeichnungStarten, e.EntfernteIPAdresse);
                                     }
                                 }
-                                else Netzwerk_FehlendeRechte(e.NetzwerkDatenObjekt.Authentifizierung, authentifiziert, fehlenderZugriffsSchutz, paramTreeSystemFreigabe, e.EntfernteIPAdresse);
+                                else Netzwerk_FehlendeRechte(e.NetzwerkDatenObjekt.Authentifizierung, darfEinstellungenVerändern, darfInitialisieren, darfAufzeichnungVerändern, e.EntfernteIPAdresse);
                             }
                             break;
                         case NetzwerkVerbindungShared.NetzwerkKommandos.SchnittstelleGefunden:
@@ -40,7 +40,7 @@ namespace netLog
                             break;
                         case NetzwerkVerbindungShared.NetzwerkKommandos.SchnittstelleAnzeigeAnfordern:
                             {
-                                if (authentifiziert)
+                                if (darfEinstellungenVerändern)
                                 {
                                     if (!this.priv_b_AufzeichnungStarten)
                                     {
@@ -53,7 +53,7 @@ namespace netLog
                                         Netzwerk_AufzeichnungLäuft(e.NetzwerkDatenObjekt.Authentifizierung, this.priv_b_AufzeichnungStarten, e.EntfernteIPAdresse);
                                     }
                                 }
-                                else Netzwerk_FehlendeRechte(e.NetzwerkDatenObjekt.Authentifizierung, authentifiziert, fehlenderZugriffsSchutz, paramTreeSystemFreigabe, e.EntfernteIPAdresse);
+                                else Netzwerk_FehlendeRechte(e.NetzwerkDatenObjekt.Authentifizierung, darfEinstellungenVerändern, darfInitialisieren, darfAufzeichnungVerändern, e.EntfernteIPAdresse);
                             }
                             break;
                         case NetzwerkVerbindungShared.NetzwerkKommandos.SchnittstelleAnzeigeAnzeigen:
@@ -65,7 +65,7 @@ namespace netLog
                             break;
                         case NetzwerkVerbindungShared.NetzwerkKommandos.SchnittstelleKonfigurationÄndern:
                             {
-                                if (authentifiziert)
+                                if (darfEinstellungenVerändern)
                                 {
                                     if (!this.priv_b_AufzeichnungStarten)
                                     {
@@ -79,7 +79,7 @@ namespace netLog
                                 }
                                 else
                                 {
-                                    Netzwerk_FehlendeRechte(e.NetzwerkDatenObjekt.Authentifizierung, authentifiziert, fehlenderZugriffsSchutz, paramTreeSystemFreigabe, e.EntfernteIPAdresse);
+                                    Netzwerk_FehlendeRechte(e.NetzwerkDatenObjekt.Authentifizierung, darfEinstellungenVerändern, darfInitialisieren, darfAufzeichnungVerändern, e.EntfernteIPAdresse);
                                     //in priv_ComputerListe[0].Schnittstellen sind wieder die neuesten konfigurationsnachrichten
                                     for (short n = 0; n < this.priv_ComputerListe[0].Schnittstellen.Count; n++)
                                     {
@@ -100,7 +100,7 @@ namespace netLog
                             break;
                         case NetzwerkVerbindungShared.NetzwerkKommandos.SchnittstelleFreigabe:
                             {
-                                if (paramTreeSystemFreigabe && authentifiziert)
+                                if (darfAufzeichnungVerändern && darfEinstellungenVerändern)
                                 {
                                     if (!this.priv_b_AufzeichnungStarten)
                                     {
@@ -115,7 +115,7 @@ namespace netLog
                                 }
                                 else
                                 {
-                                    Netzwerk_FehlendeRechte(e.NetzwerkDatenObjekt.Authentifizierung, authentifiziert, fehlenderZugriffsSchutz, paramTreeSystemFreigabe, e.EntfernteIPAdresse);
+                                    Netzwerk_FehlendeRechte(e.NetzwerkDatenObjekt.Authentifizierung, darfEinstellungenVerändern, darfInitialisieren, darfAufzeichnungVerändern, e.EntfernteIPAdresse);
                                     //in priv_ComputerListe[0].Schnittstellen sind wieder die neuesten konfigurationsnachrichten
                                     for (short n = 0; n < this.priv_ComputerListe[0].Schnittstellen.Count; n++)
                                     {
@@ -129,7 +129,7 @@ namespace netLog
                             break;
                         case NetzwerkVerbindungShared.NetzwerkKommandos.ModulSucheAbbrechen:
                             {
-                                if (authentifiziert)
+                                if (darfEinstellungenVerändern)
                                 {
                                     if (!this.priv_b_AufzeichnungStarten)
                                     {
@@ -144,7 +144,7 @@ namespace netLog
                                 }
                                 else
                                 {
-                                    Netzwerk_FehlendeRechte(e.NetzwerkDatenObjekt.Authentifizierung, authentifiziert, fehlenderZugriffsSchutz, paramTreeSystemFreigabe, e.EntfernteIPAdresse);
+                                    Netzwerk_FehlendeRechte(e.NetzwerkDatenObjekt.Authentifizierung, darfEinstellungenVerändern, darfInitialisieren, darfAufzeichnungVerändern, e.EntfernteIPAdresse);
 
                                     //in priv_ComputerListe[0].Schnittstellen sind wieder die neuesten konfigurationsnachrichten
                                     for (short n = 0; n < this.priv_ComputerListe[0].Schnittstellen.Count; n++)
@@ -159,7 +159,7 @@ namespace netLog
                             break;
                         case NetzwerkVerbindungShared.NetzwerkKommandos.AlleModuleAnfordern:
                             {
-                                if (authentifiziert)
+                                if (darfEinstellungenVerändern)
                                 {
                                     if (!this.priv_b_AufzeichnungStarten) Netzwerk_SchnittstellenAuflisten();
                                     else
@@ -169,7 +169,7 @@ namespace netLog
                                 }
                                 else
                                 {
-                                    Netzwerk_FehlendeRechte(e.NetzwerkDatenObjekt.Authentifizierung, authentifiziert, fehlenderZugriffsSchutz, paramTreeSystemFreigabe, e.EntfernteIPAdresse);
+                                    Netzwerk_FehlendeRechte(e.NetzwerkDatenObjekt.Authentifizierung, darfEinstellungenVerändern, darfInitialisieren, darfAufzeichnungVerändern, e.EntfernteIPAdresse);
 
                                     //in priv_ComputerListe[0].Schnittstellen sind wieder die neuesten konfigurationsnachrichten
                                     for (short n = 0; n < this.priv_ComputerListe[0].Schnittstellen.Count; n++)
@@ -191,22 +191,22 @@ namespace netLog
                                     if (sObj[0].GetType() == typeof(KanalBeschreibung.KanalBeschreibung.Modul))
                                     {
                                         KanalBeschreibung.KanalBeschreibung.Modul modul = sObj[0] as KanalBeschreibung.KanalBeschreibung.Modul;
-                                        string version = sObj[1] as string;
+                                        string schnittstellenBezeichnung = sObj[1] as string;
 
-                                        Netzwerk_ModulGefunden(modul, e.MACAdresse, version, System.Convert.ToDouble(sObj[2]));
+                                        Netzwerk_ModulGefunden(modul, e.MACAdresse, schnittstellenBezeichnung, System.Convert.ToDouble(sObj[2]));
                                     }
                                     else if (sObj[0].GetType() == typeof(KanalBeschreibung.KanalBeschreibung.SchaltModul))
                                     {
                                         KanalBeschreibung.KanalBeschreibung.SchaltModul schaltModul = sObj[0] as KanalBeschreibung.KanalBeschreibung.SchaltModul;
-                                        string version = sObj[1] as string;
+                                        string schnittstellenBezeichnung = sObj[1] as string;
 
-                                        Netzwerk_SchaltModulGefunden(schaltModul, e.MACAdresse, version, System.Convert.ToDouble(sObj[2]));
+                                        Netzwerk_SchaltModulGefunden(schaltModul, e.MACAdresse, schnittstellenBezeichnung, System.Convert.ToDouble(sObj[2]));
                                     }
                                 }
                                 else
                                 {
-                                    string version = sObj[1] as string;
-                                    Netzwerk_KeinModulGefunden(e.MACAdresse, version, System.Convert.ToDouble(sObj[2]));
+                                    string schnittstellenBezeichnung = sObj[1] as string;
+                                    Netzwerk_KeinModulGefunden(e.MACAdresse, schnittstellenBezeichnung, System.Convert.ToDouble(sObj[2]));
                                 }
                             }
                             break;
@@ -219,21 +219,21 @@ namespace netLog
                                     if (sObj[0].GetType() == typeof(KanalBeschreibung.KanalBeschreibung.Modul))
                                     {
                                         KanalBeschreibung.KanalBeschreibung.Modul modul = sObj[0] as KanalBeschreibung.KanalBeschreibung.Modul;
-                                        string version = sObj[1] as string;
-                                        Netzwerk_ModulGefunden(modul, e.MACAdresse, version, System.Convert.ToDouble(sObj[2]));
+                                        string schnittstellenBezeichnung = sObj[1] as string;
+                                        Netzwerk_ModulGefunden(modul, e.MACAdresse, schnittstellenBezeichnung, System.Convert.ToDouble(sObj[2]));
                                     }
                                     else if (sObj[0].GetType() == typeof(KanalBeschreibung.KanalBeschreibung.SchaltModul))
                                     {
                                         KanalBeschreibung.KanalBeschreibung.SchaltModul schaltModul = sObj[0] as KanalBeschreibung.KanalBeschreibung.SchaltModul;
-                                        string version = sObj[1] as string;
+                                        string schnittstellenBezeichnung = sObj[1] as string;
 
-                                        Netzwerk_SchaltModulGefunden(schaltModul, e.MACAdresse, version, System.Convert.ToDouble(sObj[2]));
+                                        Netzwerk_SchaltModulGefunden(schaltModul, e.MACAdresse, schnittstellenBezeichnung, System.Convert.ToDouble(sObj[2]));
                                     }
                                 }
                                 else
                                 {
-                                    string version = sObj[1] as string;
-                                    Netzwerk_KeinModulGefunden(e.MACAdresse, version, System.Convert.ToDouble(sObj[2]));
+                                    string schnittstellenBezeichnung = sObj[1] as string;
+                                    Netzwerk_KeinModulGefunden(e.MACAdresse, schnittstellenBezeichnung, System.Convert.ToDouble(sObj[2]));
                                 }
                             }
                             break;
@@ -253,10 +253,10 @@ namespace netLog
                             {
                                 KanalBeschreibung.KanalBeschreibung.Kanal kanal = e.NetzwerkDatenObjekt.NutzObjekt as KanalBeschreibung.KanalBeschreibung.Kanal;
 
-                                if (fehlenderZugriffsSchutz) Netzwerk_KanalKonfigurationÄndern(kanal, e.Zeitpunkt, e.NetzwerkDatenObjekt.Authentifizierung);
+                                if (darfInitialisieren) Netzwerk_KanalKonfigurationÄndern(kanal, e.Zeitpunkt, e.NetzwerkDatenObjekt.Authentifizierung);
                                 else
                                 {
-                                    Netzwerk_FehlendeRechte(e.NetzwerkDatenObjekt.Authentifizierung, authentifiziert, fehlenderZugriffsSchutz, paramTreeSystemFreigabe, e.EntfernteIPAdresse);
+                                    Netzwerk_FehlendeRechte(e.NetzwerkDatenObjekt.Authentifizierung, darfEinstellungenVerändern, darfInitialisieren, darfAufzeichnungVerändern, e.EntfernteIPAdresse);
 
                                     for (short anz = 0; anz < this.priv_ComputerListe.Count; anz++)
                                     {
@@ -311,10 +311,10 @@ namespace netLog
                             {
                                 KanalBeschreibung.KanalBeschreibung.SchaltModul schaltModul = e.NetzwerkDatenObjekt.NutzObjekt as KanalBeschreibung.KanalBeschreibung.SchaltModul;
 
-                                if (fehlenderZugriffsSchutz) Netzwerk_SchaltModulKonfigurationÄndern(schaltModul, e.Zeitpunkt, e.NetzwerkDatenObjekt.Authentifizierung);
+                                if (darfInitialisieren) Netzwerk_SchaltModulKonfigurationÄndern(schaltModul, e.Zeitpunkt, e.NetzwerkDatenObjekt.Authentifizierung);
                                 else
                                 {
-                                    Netzwerk_FehlendeRechte(e.NetzwerkDatenObjekt.Authentifizierung, authentifiziert, fehlenderZugriffsSchutz, paramTreeSystemFreigabe, e.EntfernteIPAdresse);
+                                    Netzwerk_FehlendeRechte(e.NetzwerkDatenObjekt.Authentifizierung, darfEinstellungenVerändern, darfInitialisieren, darfAufzeichnungVerändern, e.EntfernteIPAdresse);
                                 }
                             }
                             break;
@@ -397,9 +397,9 @@ namespace netLog
                             {
                                 object[] sObj = e.NetzwerkDatenObjekt.NutzObjekt as object[];
                                 KanalBeschreibung.KanalBeschreibung.VirtuellerKanal kanal = sObj[0] as KanalBeschreibung.KanalBeschreibung.VirtuellerKanal;
-                                string haupteingangMin = System.Convert.ToString(sObj[1]);
+                                string userCodeFragment = System.Convert.ToString(sObj[1]);
 
-                                Netzwerk_VirtuellerKanalFunktionÄndern(kanal, haupteingangMin, e.Zeitpunkt, e.NetzwerkDatenObjekt.Authentifizierung);
+                                Netzwerk_VirtuellerKanalFunktionÄndern(kanal, userCodeFragment, e.Zeitpunkt, e.NetzwerkDatenObjekt.Authentifizierung);
                             }
                             break;
                         case NetzwerkVerbindungShared.NetzwerkKommandos.VirtuellerKanalFunktionÄnderungenBestätigt:
@@ -418,29 +418,29 @@ namespace netLog
                             break;
                         case NetzwerkVerbindungShared.NetzwerkKommandos.AufzeichnungStarten:
                             {
-                                if (paramTreeSystemFreigabe)
+                                if (darfAufzeichnungVerändern)
                                 {
                                     Netzwerk_AufzeichnungStarten(e.NetzwerkDatenObjekt.Authentifizierung);
                                 }
-                                else Netzwerk_FehlendeRechte(e.NetzwerkDatenObjekt.Authentifizierung, authentifiziert, fehlenderZugriffsSchutz, paramTreeSystemFreigabe, e.EntfernteIPAdresse);
+                                else Netzwerk_FehlendeRechte(e.NetzwerkDatenObjekt.Authentifizierung, darfEinstellungenVerändern, darfInitialisieren, darfAufzeichnungVerändern, e.EntfernteIPAdresse);
                             }
                             break;
                         case NetzwerkVerbindungShared.NetzwerkKommandos.AufzeichnungStoppen:
                             {
-                                if (paramTreeSystemFreigabe)
+                                if (darfAufzeichnungVerändern)
                                 {
                                     Netzwerk_AufzeichnungStoppen(e.NetzwerkDatenObjekt.Authentifizierung);
                                 }
-                                else Netzwerk_FehlendeRechte(e.NetzwerkDatenObjekt.Authentifizierung, authentifiziert, fehlenderZugriffsSchutz, paramTreeSystemFreigabe, e.EntfernteIPAdresse);
+                                else Netzwerk_FehlendeRechte(e.NetzwerkDatenObjekt.Authentifizierung, darfEinstellungenVerändern, darfInitialisieren, darfAufzeichnungVerändern, e.EntfernteIPAdresse);
                             }
                             break;
                         case NetzwerkVerbindungShared.NetzwerkKommandos.ComputerAnzeigeAnfordern:
                             {
-                                if (fehlenderZugriffsSchutz)
+                                if (darfInitialisieren)
                                 {
                                     Netzwerk_ComputerAnzeigeAnfordern(e.EntfernteIPAdresse, e.NetzwerkDatenObjekt.Authentifizierung);
                                 }
-                                else Netzwerk_FehlendeRechte(e.NetzwerkDatenObjekt.Authentifizierung, authentifiziert, fehlenderZugriffsSchutz, paramTreeSystemFreigabe, e.EntfernteIPAdresse);
+                                else Netzwerk_FehlendeRechte(e.NetzwerkDatenObjekt.Authentifizierung, darfEinstellungenVerändern, darfInitialisieren, darfAufzeichnungVerändern, e.EntfernteIPAdresse);
                             }
                             break;
                         case NetzwerkVerbindungShared.NetzwerkKommandos.StatusMeldung:
@@ -552,9 +552,9 @@ namespace netLog
                 }
                 #endregion
             }
-            catch (System.Exception fa_)
+            catch (System.Exception ex)
             {
-                FehlerBerichtErstattung.FehlerBerichtErstattung.Erzeugen(null, this.GetType(), System.Reflection.MethodBase.GetCurrentMethod(), fa_);
+                FehlerBerichtErstattung.FehlerBerichtErstattung.Erzeugen(null, this.GetType(), System.Reflection.MethodBase.GetCurrentMethod(), ex);
             }
         }
     }
