@@ -38,7 +38,7 @@ namespace netLog
             this.splitContainer1 = new System.Windows.Forms.SplitContainer();
             this.b_UserManagement = new System.Windows.Forms.Button();
             this.statusStrip1 = new System.Windows.Forms.StatusStrip();
-            this.tss_Fortschritttsbalken = new System.Windows.Forms.ToolStripProgressBar();
+            this.tss_Fortschrittsbalken = new System.Windows.Forms.ToolStripProgressBar();
             this.tssl_StatusText = new System.Windows.Forms.ToolStripStatusLabel();
             this.ls_ZeitServer = new System.Windows.Forms.Label();
             this.ls_MACAdresse = new System.Windows.Forms.Label();
@@ -386,7 +386,7 @@ namespace netLog
             // statusStrip1
             // 
             this.statusStrip1.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
-            this.tss_Fortschritttsbalken,
+            this.tss_Fortschrittsbalken,
             this.tssl_StatusText,
             this.tssl_AufzeichnungsStatus});
             this.statusStrip1.Location = new System.Drawing.Point(0, 678);
@@ -395,11 +395,11 @@ namespace netLog
             this.statusStrip1.TabIndex = 2;
             this.statusStrip1.Text = "statusStrip1";
             // 
-            // tss_Fortschritttsbalken
+            // tss_Fortschrittsbalken
             // 
-            this.tss_Fortschritttsbalken.Name = "tss_Fortschritttsbalken";
-            this.tss_Fortschritttsbalken.Size = new System.Drawing.Size(100, 16);
-            this.tss_Fortschritttsbalken.Visible = false;
+            this.tss_Fortschrittsbalken.Name = "tss_Fortschrittsbalken";
+            this.tss_Fortschrittsbalken.Size = new System.Drawing.Size(100, 16);
+            this.tss_Fortschrittsbalken.Visible = false;
             // 
             // tssl_StatusText
             // 

@@ -342,7 +342,7 @@ namespace netLog
                     }
 
                     uc_BaumStruktur1.AlleSchnittstellenEntfernen(MACAdresse);
-                    uc_BaumStruktur1.AlleVirtuellenKänalEntfernen(MACAdresse);
+                    uc_BaumStruktur1.AlleVirtuellenKanäleEntfernen(MACAdresse);
                     uc_BaumStruktur1.AllesEntfernen();
 
                     for (Int16 i16_Computer = 0; i16_Computer < priv_ComputerListe.Count; i16_Computer++)

@@ -44,7 +44,7 @@ namespace netLog
         private System.Windows.Forms.SplitContainer splitContainer1;
         private System.Windows.Forms.Button b_UserManagement;
         private System.Windows.Forms.StatusStrip statusStrip1;
-        private System.Windows.Forms.ToolStripProgressBar tss_Fortschritttsbalken;
+        private System.Windows.Forms.ToolStripProgressBar tss_Fortschrittsbalken;
         private System.Windows.Forms.ToolStripStatusLabel tssl_StatusText;
         private System.Windows.Forms.Label ls_ZeitServer;
         private System.Windows.Forms.Label ls_MACAdresse;

@@ -123,7 +123,7 @@ namespace uiModulBaumStruktur
             priv_Ausführen(delegate { priv_UnterknotenEntfernen(in_str_MACAdresse, typeof(Schnittstelle)); });
         }
 
-        public void AlleVirtuellenKänalEntfernen(string in_str_MACAdresse)
+        public void AlleVirtuellenKanäleEntfernen(string in_str_MACAdresse)
         {
             priv_Ausführen(delegate { priv_UnterknotenEntfernen(in_str_MACAdresse, typeof(VirtuellerKanal)); });
         }
