@@ -45,14 +45,14 @@ namespace netLog
         /// Prüft Benutzer und Passwort gegen die Benutzertabelle: ≥0 Benutzer-ID, −666 unbekannter
         /// Benutzer, −333 falsches Passwort, andere negative Werte ein Maschinenzugang.
         /// </summary>
-        private long Datenbank_AuthentifizierungPrüfen(Authentifizierung in_Authentifizierung, out bool out_b_Recht1, out bool out_b_Recht2, out bool out_b_Recht3)
+        private long Datenbank_AuthentifizierungPrüfen(Authentifizierung in_Authentifizierung, out bool out_b_DarfEinstellungenVerändern, out bool out_b_DarfAufzeichnungVerändern, out bool out_b_DarfInitialisieren)
         {
-            out_b_Recht1 = out_b_Recht2 = out_b_Recht3 = false;
+            out_b_DarfEinstellungenVerändern = out_b_DarfAufzeichnungVerändern = out_b_DarfInitialisieren = false;
             try
             {
                 lock (privObjLock)
                 {
-                    return DatenbankPlugins[0].AuthentifizierungPrüfen(in_Authentifizierung.BenutzerName, in_Authentifizierung.Passwort, out out_b_Recht1, out out_b_Recht2, out out_b_Recht3);
+                    return DatenbankPlugins[0].AuthentifizierungPrüfen(in_Authentifizierung.BenutzerName, in_Authentifizierung.Passwort, out out_b_DarfEinstellungenVerändern, out out_b_DarfAufzeichnungVerändern, out out_b_DarfInitialisieren);
                 }
             }
             catch (Exception Ex)

@@ -29,12 +29,12 @@ namespace DatenbankVerbindungShared
         /// <summary>Prüft Benutzer und Passwort: ≥0 Benutzer-ID, −666 unbekannter Benutzer,
         /// −333 falsches Passwort, jeder andere negative Wert ein Maschinenzugang. Die drei
         /// Rechte in der Reihenfolge: Einstellungen, Aufzeichnung, Initialisieren.</summary>
-        long AuthentifizierungPrüfen(string benutzer, string passwort, out bool recht1, out bool recht2, out bool recht3);
+        long AuthentifizierungPrüfen(string benutzer, string passwort, out bool rechtEinstellungen, out bool rechtAufzeichnung, out bool rechtInitialisieren);
 
         string[] BenutzerAuflisten();
-        bool BenutzerRechteLesen(string benutzer, out bool recht1, out bool recht2, out bool recht3);
+        bool BenutzerRechteLesen(string benutzer, out bool rechtEinstellungen, out bool rechtAufzeichnung, out bool rechtInitialisieren);
         /// <summary>Legt den Benutzer an oder ändert ihn; ein leeres Passwort lässt das alte stehen.</summary>
-        void BenutzerSpeichern(string benutzer, string passwort, bool recht1, bool recht2, bool recht3);
+        void BenutzerSpeichern(string benutzer, string passwort, bool rechtEinstellungen, bool rechtAufzeichnung, bool rechtInitialisieren);
         void BenutzerLöschen(string benutzer);
 
         void KanalTabelleAnlegen(decimal serienNummer, short kanalNummer);

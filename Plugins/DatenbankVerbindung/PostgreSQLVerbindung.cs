@@ -110,9 +110,9 @@ namespace DatenbankVerbindung
             }
         }
 
-        public long AuthentifizierungPrüfen(string benutzer, string passwort, out bool recht1, out bool recht2, out bool recht3)
+        public long AuthentifizierungPrüfen(string benutzer, string passwort, out bool rechtEinstellungen, out bool rechtAufzeichnung, out bool rechtInitialisieren)
         {
-            recht1 = recht2 = recht3 = false;
+            rechtEinstellungen = rechtAufzeichnung = rechtInitialisieren = false;
             try
             {
                 using (NpgsqlConnection _Verbindung = priv_VerbindungÖffnen())
@@ -126,9 +126,9 @@ namespace DatenbankVerbindung
                             return -666;
                         if (!priv_b_GleicheBytes(priv_byte_PasswortHash((byte[])_Leser[1], passwort), (byte[])_Leser[2]))
                             return -333;
-                        recht1 = _Leser.GetBoolean(3);
-                        recht2 = _Leser.GetBoolean(4);
-                        recht3 = _Leser.GetBoolean(5);
+                        rechtEinstellungen = _Leser.GetBoolean(3);
+                        rechtAufzeichnung = _Leser.GetBoolean(4);
+                        rechtInitialisieren = _Leser.GetBoolean(5);
                         if (_Leser.GetBoolean(6))
                             return -1;
                         return _Leser.GetInt32(0);
@@ -162,9 +162,9 @@ namespace DatenbankVerbindung
             }
         }
 
-        public bool BenutzerRechteLesen(string benutzer, out bool recht1, out bool recht2, out bool recht3)
+        public bool BenutzerRechteLesen(string benutzer, out bool rechtEinstellungen, out bool rechtAufzeichnung, out bool rechtInitialisieren)
         {
-            recht1 = recht2 = recht3 = false;
+            rechtEinstellungen = rechtAufzeichnung = rechtInitialisieren = false;
             try
             {
                 using (NpgsqlConnection _Verbindung = priv_VerbindungÖffnen())
@@ -175,9 +175,9 @@ namespace DatenbankVerbindung
                     {
                         if (!_Leser.Read())
                             return false;
-                        recht1 = _Leser.GetBoolean(0);
-                        recht2 = _Leser.GetBoolean(1);
-                        recht3 = _Leser.GetBoolean(2);
+                        rechtEinstellungen = _Leser.GetBoolean(0);
+                        rechtAufzeichnung = _Leser.GetBoolean(1);
+                        rechtInitialisieren = _Leser.GetBoolean(2);
                         return true;
                     }
                 }
@@ -189,7 +189,7 @@ namespace DatenbankVerbindung
             }
         }
 
-        public void BenutzerSpeichern(string benutzer, string passwort, bool recht1, bool recht2, bool recht3)
+        public void BenutzerSpeichern(string benutzer, string passwort, bool rechtEinstellungen, bool rechtAufzeichnung, bool rechtInitialisieren)
         {
             try
             {
@@ -198,9 +198,9 @@ namespace DatenbankVerbindung
                     NpgsqlCommand _Befehl = new NpgsqlCommand();
                     _Befehl.Connection = _Verbindung;
                     _Befehl.Parameters.AddWithValue("name", benutzer);
-                    _Befehl.Parameters.AddWithValue("r1", recht1);
-                    _Befehl.Parameters.AddWithValue("r2", recht2);
-                    _Befehl.Parameters.AddWithValue("r3", recht3);
+                    _Befehl.Parameters.AddWithValue("r1", rechtEinstellungen);
+                    _Befehl.Parameters.AddWithValue("r2", rechtAufzeichnung);
+                    _Befehl.Parameters.AddWithValue("r3", rechtInitialisieren);
                     if (string.IsNullOrEmpty(passwort))
                     {
                         // Ohne Passwort bleibt das alte stehen; nur ein neuer Benutzer bekommt das leere.
