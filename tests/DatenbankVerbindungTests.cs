@@ -120,7 +120,7 @@ namespace netLog.Tests
                 Assert.False(Db.LetztenMesswertLesen(SerienNummer, 2, out Gelesen, out Wert));
                 Db.NeuenMesswertSchreiben(SerienNummer, 2, 0, 7, Zeit, 21.5, "00-11-22-33-44-55");
                 // A later recording-stop event row is no measured value.
-                Db.NeuenMesswertSchreiben(SerienNummer, 2, 1001, 0, Zeit.AddSeconds(1), 0, "00-11-22-33-44-55");
+                Db.NeuenMesswertSchreiben(SerienNummer, 2, (long)Lokalisierung.Lokalisierung.FehlerMeldungen._enum.AufzeichnungBeendet, 0, Zeit.AddSeconds(1), 0, "00-11-22-33-44-55");
                 Assert.True(Db.LetztenMesswertLesen(SerienNummer, 2, out Gelesen, out Wert));
                 Assert.Equal(Zeit, Gelesen);
                 Assert.Equal(21.5, Wert);

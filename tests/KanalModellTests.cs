@@ -132,7 +132,7 @@ namespace netLog.Tests
             Assert.Equal(10.5, f.Grenzwert);
 
             FalscheDatenbank db = new FalscheDatenbank();
-            ((iSchaltFunktion)f).DatenbankVerbindung = db;
+            f.DatenbankVerbindung = db;
             double ausgang;
             db.Wert = 12;
             f.FunktionAuswerten(out ausgang);

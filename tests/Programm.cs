@@ -34,8 +34,8 @@ namespace netLog.Tests
         {
             if (in_b_Adresse == true)
             {
-                Computer Gespeichert = new Computer(IPAddress.Parse("127.0.0.1"), MAC);
-                Gespeichert.IPAdresseDerDatenbank = IPAddress.Parse("127.0.0.1");
+                Computer Gespeichert = new Computer(IPAddress.Loopback, MAC);
+                Gespeichert.IPAdresseDerDatenbank = IPAddress.Loopback;
                 Gespeichert.PortNummerDerDatenbank = 5432;
                 ByteArray.InDateiSchreiben(AdressDatei, Gespeichert);
             }
@@ -77,7 +77,7 @@ namespace netLog.Tests
         public static DatenbankVerbindungShared.iDatenbankVerbindung Datenbank()
         {
             DatenbankVerbindungShared.iDatenbankVerbindung Db = DatenbankVerbindungTests.PluginErzeugen();
-            Db.VerbindungHerstellen(IPAddress.Parse("127.0.0.1"), 5432);
+            Db.VerbindungHerstellen(IPAddress.Loopback, 5432);
             return Db;
         }
 
@@ -155,7 +155,7 @@ namespace netLog.Tests
         }
     }
 
-    /// <summary>One running program, connected and with its interfaces searched, for the jobs
+    /// <summary>One running program, connected and with its interfaces searched, for the tests
     /// that do not need a start of their own.</summary>
     public sealed class LaufendesProgramm : IDisposable
     {

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace netLog.Tests
 {
-    /// <summary>The jobs that need a start of the program of their own.</summary>
+    /// <summary>The tests that need a start of the program of their own.</summary>
     [Collection("Programmstart")]
     public class ProgrammStartTests
     {
@@ -34,7 +34,7 @@ namespace netLog.Tests
         }
 
         [Fact]
-        public void Job01_StartMitVersionImTitel()
+        public void StartMitVersionImTitel()
         {
             using (Programm P = new Programm(true, "netLog.exe"))
             {
@@ -48,7 +48,7 @@ namespace netLog.Tests
         }
 
         [Fact]
-        public void Job03_AbbrechenDerDatenbankAdresseBeendet()
+        public void AbbrechenDerDatenbankAdresseBeendet()
         {
             using (Programm P = new Programm(false))
             {
@@ -64,7 +64,7 @@ namespace netLog.Tests
         }
 
         [Fact]
-        public void Job14_DatenbankWechseln()
+        public void DatenbankWechseln()
         {
             string Name = "wechsel_" + DateTime.UtcNow.Ticks;
             iDatenbankVerbindung Db = Programm.Datenbank();
@@ -99,7 +99,7 @@ namespace netLog.Tests
         }
 
         [Fact]
-        public void Job16_SpezialFunktionen()
+        public void SpezialFunktionen()
         {
             string Schlüssel;
             using (Programm P = new Programm())
@@ -145,7 +145,7 @@ namespace netLog.Tests
         }
 
         [Fact]
-        public void Job19_BeendenMitPasswortUndAdresseBeimNächstenStart()
+        public void BeendenMitPasswortUndAdresseBeimNächstenStart()
         {
             string Name = "ende_" + DateTime.UtcNow.Ticks;
             string Schlüssel = null;

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace netLog.Tests
 {
-    /// <summary>The program's jobs, run through one started program (see Programm.cs).</summary>
+    /// <summary>The program's functions, tested through one started program (see Programm.cs).</summary>
     [Collection("Programm")]
     public class ProgrammTests
     {
@@ -20,21 +20,21 @@ namespace netLog.Tests
         }
 
         [Fact]
-        public void Job02_PluginsWerdenGefunden()
+        public void PluginsWerdenGefunden()
         {
             Assert.StartsWith("SimulierterBus - Simulation.SimulierterBus", P.Befehl("get f.comboBox1.Items[0]"));
             Assert.Equal("PostgreSQLVerbindung", P.Befehl("get f.comboBox2.Items[0]"));
         }
 
         [Fact]
-        public void Job03_DatenbankIstVerbunden()
+        public void DatenbankIstVerbunden()
         {
             Assert.Equal("True", P.Befehl("get f.priv_b_DatenbankVerbindungHergestellt"));
             Assert.Equal("postgres@127.0.0.1:5432/datensammler", P.Befehl("ruf f.DatenbankPlugins[0].DatenbankVerbindungsName"));
         }
 
         [Fact]
-        public void Job04_ZeitServerAbfragenZeigtServerZeit()
+        public void ZeitServerAbfragenZeigtServerZeit()
         {
             P.Befehl("ruf f.b_TimeServerAbfragen_Click - e");
             Assert.EndsWith(" - 127.0.0.1", P.Warten("get f.l_ServerZeit.Text", A => A.EndsWith("127.0.0.1"), 10));
@@ -43,7 +43,7 @@ namespace netLog.Tests
         }
 
         [Fact]
-        public void Job05_SchnittstellenImBaum()
+        public void SchnittstellenImBaum()
         {
             Assert.Equal("2", P.Befehl("get f.priv_ComputerListe[0].Schnittstellen.Count"));
             Assert.Equal("SimBus1", P.Befehl("get f.priv_ComputerListe[0].Schnittstellen[0].SchnittstellenName"));
@@ -52,7 +52,7 @@ namespace netLog.Tests
         }
 
         [Fact]
-        public void Job06_ModulsucheFindetModuleUndLegtTabellenAn()
+        public void ModulsucheFindetModuleUndLegtTabellenAn()
         {
             Assert.Equal("1", P.Befehl("get f.priv_ComputerListe[0].Schnittstellen[0].SchaltModule.Count"));
             Assert.Equal("1001", P.Befehl("get " + Kanal1 + ".SerienNummer"));
@@ -64,7 +64,7 @@ namespace netLog.Tests
         }
 
         [Fact]
-        public void Job07_WerteAktualisierenKanal()
+        public void WerteAktualisierenKanal()
         {
             // The idle poll reads the channel's settings from the bus.
             Assert.Equal("5", P.Warten("get " + Kanal1 + ".AlarmMinWert", A => A == "5"));
@@ -72,7 +72,7 @@ namespace netLog.Tests
         }
 
         [Fact]
-        public void Job08_AufzeichnungSchreibtWerteUndEreignisse()
+        public void AufzeichnungSchreibtWerteUndEreignisse()
         {
             string Kanal4 = "f.priv_ComputerListe[0].Schnittstellen[0].Module[0].Kanäle[3]";
             P.Befehl("set " + Kanal1 + ".VerwendeKanalInAufzeichnung True");
@@ -99,7 +99,7 @@ namespace netLog.Tests
         }
 
         [Fact]
-        public void Job09_SchaltFunktionSchaltetAusgang()
+        public void SchaltFunktionSchaltetAusgang()
         {
             string Ausgang = "f.priv_ComputerListe[0].Schnittstellen[0].SchaltModule[0].SchaltAusgänge[0].ZugewieseneSchaltFunktion";
             Action<string> Aufzeichnen = Erwartet =>
@@ -148,7 +148,7 @@ namespace netLog.Tests
         }
 
         [Fact]
-        public void Job10_VirtuellerKanalRechnetInSeineTabelle()
+        public void VirtuellerKanalRechnetInSeineTabelle()
         {
             P.Befehl("ruf f.tsmiVirtuellerKanalToolStripMenuItem_Click - e");
             string Dialog = P.Form("GUIModulKonfiguration.f_VirtuellerKanalKonfiguration");
@@ -165,7 +165,7 @@ namespace netLog.Tests
         }
 
         [Fact]
-        public void Job11_CodeTestZeigtCodeUndErgebnis()
+        public void CodeTestZeigtCodeUndErgebnis()
         {
             P.Befehl("set f.rtb_DatenBankBefehl.Text 6*7;");
             P.Befehl("ruf f.button3_Click_1 - e");
@@ -174,7 +174,7 @@ namespace netLog.Tests
         }
 
         [Fact]
-        public void Job12_BaumKlickÖffnetKanalDialog()
+        public void BaumKlickÖffnetKanalDialog()
         {
             P.Befehl("ruf f.uc_BaumStruktur1.tv_Baum_NodeMouseClick - knoten:K:1001:1");
             string Dialog = P.Form("GUIModulKonfiguration.f_KanalKonfiguration");
@@ -189,7 +189,7 @@ namespace netLog.Tests
         }
 
         [Fact]
-        public void Job13_BenutzerkontoAnlegen()
+        public void BenutzerkontoAnlegen()
         {
             string Name = "konto_" + DateTime.UtcNow.Ticks;
             P.Befehl("los f.b_UserManagement_Click - e");
@@ -207,7 +207,7 @@ namespace netLog.Tests
         }
 
         [Fact]
-        public void Job15_SpracheUmschalten()
+        public void SpracheUmschalten()
         {
             P.Befehl("set f.tscb_Sprache.SelectedItem Deutsch");
             Assert.Equal("Benutzerkonten", P.Befehl("get f.b_UserManagement.Text"));
@@ -216,7 +216,7 @@ namespace netLog.Tests
         }
 
         [Fact]
-        public void Job17_ProtokollierungEinschalten()
+        public void ProtokollierungEinschalten()
         {
             P.Befehl("set f.priv_b_NetzwerkLoggingAktiviert False");
             P.Befehl("ruf f.priv_KeyDown - keys:Control,Alt,F2");
@@ -250,7 +250,7 @@ namespace netLog.Tests
         }
 
         [Fact]
-        public void Job18_AnzeigeClientWirdBedient()
+        public void AnzeigeClientWirdBedient()
         {
             string Ausgabe = AnzeigeClient("AlleSchnittstellenAnfordern KanalAnzeigeAnfordern");
             Assert.Contains("IdentifizierungAnfordern", Ausgabe);
@@ -278,7 +278,7 @@ namespace netLog.Tests
         }
 
         [Fact]
-        public void Job20_FehlerberichtWirdGeschrieben()
+        public void FehlerberichtWirdGeschrieben()
         {
             long Länge = new FileInfo(FehlerBerichtErstattung.FehlerBerichtErstattung.DateiPfad).Length;
             P.Befehl("ruf f.button1_Click_1 - e");

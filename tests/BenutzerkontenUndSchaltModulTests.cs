@@ -12,7 +12,7 @@ namespace netLog.Tests
 {
     /// <summary>Benutzerkonten- und Schaltmodul-Dialog (unter Xvfb).</summary>
     [Collection("Forms")]
-    public class FormsTests2
+    public class BenutzerkontenUndSchaltModulTests
     {
         private static T Finden<T>(Control in_Control, string in_str_Name) where T : Control
         {
