@@ -346,9 +346,9 @@ namespace netLog
         {
           
           CompilerErrorCollection compilerErrors = null;
-          string Fehler = null;
+          string ProgrammCode = null;
 
-          priv_VirtuelleKanalBerechnung = CompileCode(this.rtb_DatenBankBefehl.Text, out Fehler, out compilerErrors);
+          priv_VirtuelleKanalBerechnung = CompileCode(this.rtb_DatenBankBefehl.Text, out ProgrammCode, out compilerErrors);
           richTextBox1.Text = "";
 
           foreach (CompilerError err in compilerErrors)
@@ -358,7 +358,7 @@ namespace netLog
           
 
           Regex _rx_Split_NewLine = new Regex(Environment.NewLine);
-          string[] zeilen = _rx_Split_NewLine.Split(Fehler);
+          string[] zeilen = _rx_Split_NewLine.Split(ProgrammCode);
           string[] keywords = {  "namespace", 
                                 "using", 
                                 "public", 

@@ -157,22 +157,22 @@ namespace netLog
             for (Int16 i16_Computer = 0; i16_Computer < priv_ComputerListe.Count; i16_Computer++)
                 for (Int16 i16_Kanal = 0; i16_Kanal < priv_ComputerListe[i16_Computer].VirtuelleKanäle.Count; i16_Kanal++)
                 {
-                    KanalBeschreibung.KanalBeschreibung.VirtuellerKanal virtuellerKanalAktuallisieren = priv_ComputerListe[i16_Computer].VirtuelleKanäle[i16_Kanal];
-                    if (virtuellerKanalAktuallisieren.GUID == in_VirtuellerKanal.GUID)
+                    KanalBeschreibung.KanalBeschreibung.VirtuellerKanal virtuellerKanalAktualisieren = priv_ComputerListe[i16_Computer].VirtuelleKanäle[i16_Kanal];
+                    if (virtuellerKanalAktualisieren.GUID == in_VirtuellerKanal.GUID)
                     {
-                        virtuellerKanalAktuallisieren.AlleZuÜberwachendenKanäleEntfernen();
+                        virtuellerKanalAktualisieren.AlleZuÜberwachendenKanäleEntfernen();
 
                         for (Int16 i16_Zkanal = 0; i16_Zkanal < in_VirtuellerKanal.ZuÜberwachendenKanäle.Count; i16_Zkanal++)
                         {
-                            virtuellerKanalAktuallisieren.ZuÜberwachendenKanalHinzufügen(in_VirtuellerKanal.ZuÜberwachendenKanäle[i16_Zkanal]);
+                            virtuellerKanalAktualisieren.ZuÜberwachendenKanalHinzufügen(in_VirtuellerKanal.ZuÜberwachendenKanäle[i16_Zkanal]);
                         }
 
-                        virtuellerKanalAktuallisieren.KompilationFreigeben();
-                        virtuellerKanalAktuallisieren.Kompilieren(in_str_UserCodeFragment);
+                        virtuellerKanalAktualisieren.KompilationFreigeben();
+                        virtuellerKanalAktualisieren.Kompilieren(in_str_UserCodeFragment);
 
                         NetzwerkVerbindungShared.NetzwerkObjekt netzwerkObjekt = new NetzwerkVerbindungShared.NetzwerkObjekt(
                             new NetzwerkVerbindungShared.Authentifizierung(this.Name, DatenbankPlugins[0].DatenbankVerbindungsName()),
-                            NetzwerkVerbindungShared.NetzwerkKommandos.VirtuellerKanal_FunktionÄnderungenBestätigen, virtuellerKanalAktuallisieren);
+                            NetzwerkVerbindungShared.NetzwerkKommandos.VirtuellerKanal_FunktionÄnderungenBestätigen, virtuellerKanalAktualisieren);
                         Byte[] byteArray = Serialisierung.ByteArray.AusObjektErzeugen(netzwerkObjekt);
                         this.NetzwerkPlugins[0].ByteArrayÜberNetzwerkSenden(byteArray);
                         break;
@@ -247,7 +247,7 @@ namespace netLog
         {
         }
 
-        private void Netzwerk_MACAdresseEingegangen(IPAddress in_EntfernteIPAdresse, string MACAdresse)
+        private void Netzwerk_MACAdresseEingegangen(IPAddress in_EntfernteIPAdresse, string in_MACAdresse)
         {
 
         }

@@ -556,7 +556,7 @@ namespace netLog
                                 }
                             }
                             string AusgängeStr = in_SchaltModul.SchaltAusgängeSerialisieren;
-                            bool SollderDatensatzangelegtwerden = true;
+                            bool SollDerDatensatzAngelegtWerden = true;
                             string LetzteKonfigurationAusDB;
                             DateTime ÄnderungsZeitPunktKonfiguration;
                             if (DatenbankPlugins[0].LetzteSchaltModulKonfigurationLesen("service_user", "<SERVICE_PASSWORD>", MACAdresse, (decimal)in_SchaltModul.SerienNummer, out ÄnderungsZeitPunktKonfiguration, out LetzteKonfigurationAusDB) >= 0)
@@ -564,11 +564,11 @@ namespace netLog
                                 if (LetzteKonfigurationAusDB != null && LetzteKonfigurationAusDB != "")
                                 {
                                     if(LetzteKonfigurationAusDB == AusgängeStr)
-                                        SollderDatensatzangelegtwerden = false;
+                                        SollDerDatensatzAngelegtWerden = false;
                                 }
                             }
 
-                            if (SollderDatensatzangelegtwerden == true)
+                            if (SollDerDatensatzAngelegtWerden == true)
                                 DatenbankPlugins[0].SchaltModulKonfigurationSpeichern("service_user", "<SERVICE_PASSWORD>", MACAdresse, (decimal)in_SchaltModul.SerienNummer, KorrigierteUniverselleUhrzeit, AusgängeStr);
 
                             sch.SchaltModulDatenÄndern(in_SchaltModul);
